@@ -131,4 +131,38 @@ namespace MiviRia.Desktop
         public string content { get; set; }
         public long timestamp { get; set; }
     }
+
+    public class LinkPreviewInfo
+    {
+        public string url { get; set; }
+        public string title { get; set; }
+        public string description { get; set; }
+        public string image { get; set; }
+        public string domain { get; set; }
+        public bool isYouTube { get; set; }
+        public string youtubeId { get; set; }
+    }
+
+    public class ContactItemData
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+        public string email { get; set; }
+        public string role { get; set; }
+        public string relationship { get; set; }
+        public string phoneNumber { get; set; }
+    }
+
+    public class ReminderItemData
+    {
+        public string id { get; set; }
+        public string title { get; set; }
+        public string description { get; set; }
+        public string date { get; set; }
+        public string time { get; set; }
+        public string category { get; set; }
+        public bool completed { get; set; }
+        public string creatorName { get; set; }
+        public string targetName { get; set; }
+    }
 }
