@@ -13,6 +13,8 @@ namespace MiviRia.Tests
         [Fact]
         public void InstallCopiesTheAppWritesItsSettingsAndRegistersIt()
         {
+            // The payload travels inside the wizard, which is installed without the build folder.
+            Assert.NotNull(typeof(SetupForm).Assembly.GetManifestResourceStream("MiviRia.Desktop.MiviRia.exe"));
             string dir = Path.Combine(Path.GetTempPath(), "miviria-install-" + Guid.NewGuid().ToString("N"));
             SetupForm form = null;
             Ui.Run(() =>
