@@ -99,7 +99,7 @@ namespace Microsoft.Web.WebView2.Core
             int id = ++navigationId;
             if (uri.StartsWith("about:", StringComparison.OrdinalIgnoreCase))
             {
-                Show(id, uri, "", "", true);
+                Show(uri, "", true);
                 return;
             }
             ThreadPool.QueueUserWorkItem(_ =>
@@ -139,23 +139,23 @@ namespace Microsoft.Web.WebView2.Core
                 {
                     if (id != navigationId) return;
                     if (redirect != null) Go(redirect, "GET", null);
-                    else Show(id, uri, html, uri, ok);
+                    else Show(uri, html, ok);
                 });
             });
         }
 
-        private void Show(int id, string uri, string html, string baseUri, bool ok)
+        private void Show(string uri, string html, bool ok)
         {
             Source = uri;
             Match t = Regex.Match(html, @"<title[^>]*>(.*?)</title>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
             string title = t.Success ? HttpUtility.HtmlDecode(t.Groups[1].Value).Trim() : "";
-            owner.Render(html, baseUri);
+            owner.Render(html, uri);
             if (title != DocumentTitle)
             {
                 DocumentTitle = title;
                 DocumentTitleChanged?.Invoke(this, null);
             }
-            if (id == navigationId) NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs { IsSuccess = ok });
+            NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs { IsSuccess = ok });
         }
 
         internal void OpenLink(string uri, bool newWindow)
