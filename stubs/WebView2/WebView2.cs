@@ -207,7 +207,7 @@ namespace Microsoft.Web.WebView2.WinForms
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
         private static readonly Regex Attr = new Regex(@"([a-zA-Z_:-]+)\s*(?:=\s*(?:""([^""]*)""|'([^']*)'|([^\s""'>]+)))?");
         private static readonly HashSet<string> Blocks = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
-            { "p", "div", "br", "h1", "h2", "h3", "h4", "h5", "h6", "li", "ul", "ol", "tr", "table", "form", "section", "header", "footer", "article", "hr", "title" };
+            { "p", "div", "br", "h1", "h2", "h3", "h4", "h5", "h6", "li", "ul", "ol", "tr", "table", "form", "section", "header", "footer", "article", "hr" };
 
         /// <summary>Shows the page as labels, links, text boxes and submit buttons.</summary>
         internal void Render(string html, string baseUri)
@@ -272,7 +272,7 @@ namespace Microsoft.Web.WebView2.WinForms
             text.Clear();
             if (t.Length == 0) return;
             if (href == null) { page.Controls.Add(new Label { Text = t, AutoSize = true, MaximumSize = new Size(900, 0), UseMnemonic = false }); return; }
-            var link = new LinkLabel { Text = t, AutoSize = true, Tag = href, UseMnemonic = false };
+            var link = new LinkLabel { Text = t, AutoSize = true, UseMnemonic = false };
             bool blank = string.Equals(target, "_blank", StringComparison.OrdinalIgnoreCase);
             link.LinkClicked += (s, e) => CoreWebView2.OpenLink(href, blank);
             page.Controls.Add(link);
