@@ -259,7 +259,7 @@ namespace MiviRia.Desktop
                     wc.Encoding = Encoding.UTF8;
                     wc.Headers[HttpRequestHeader.UserAgent] = "MiviRia-Desktop/1.0.2";
                     discovery = json.Deserialize<Dictionary<string, object>>(
-                        wc.DownloadString("https://identity.example/.well-known/openid-configuration"));
+                        wc.DownloadString(SsoIssuer + "/.well-known/openid-configuration"));
                 }
                 string authorizeEndpoint = discovery["authorization_endpoint"].ToString()!;
                 string tokenEndpoint = discovery["token_endpoint"].ToString()!;

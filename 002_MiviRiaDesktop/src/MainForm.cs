@@ -10,9 +10,10 @@ namespace MiviRia.Desktop
 {
     public partial class MainForm : Form
     {
-        private const string ApiBase = "https://portal.example";
+        // Adresa portálu (server.txt od instalátoru) a přihlašovací služby (sso.txt) z %APPDATA%\MiviRia; bez souboru platí výchozí.
+        private readonly string ApiBase = ReadSetting("server.txt", "https://portal.example");
         private const string AppTitle = "MiviRia - Bezpečná digitální síť pro rodinu a seniory";
-        private const string SsoIssuer = "https://sso.example";
+        private readonly string SsoIssuer = ReadSetting("sso.txt", "https://sso.example");
         private const string SsoDesktopClientId = "YOUR_SSO_CLIENT_ID";
 
         private string cacheDir;
@@ -87,7 +88,7 @@ namespace MiviRia.Desktop
         private Panel bottomFlagBar;
         private FlowLayoutPanel flowFlagButtons;
         private List<Button> flagButtonsList = new List<Button>();
-        private string userPreferredLang = "cs";
+        private string userPreferredLang = ReadSetting("language.txt", "cs");
         private Dictionary<string, string> messageTranslations = new Dictionary<string, string>();
         private Dictionary<string, string> postTranslations = new Dictionary<string, string>();
 
@@ -169,6 +170,19 @@ namespace MiviRia.Desktop
             this.Resize += delegate {
                 RelayoutTopRows();
             };
+        }
+
+        /// <summary>Obsah souboru nastavení z %APPDATA%\MiviRia, nebo výchozí hodnota, když soubor chybí.</summary>
+        private static string ReadSetting(string fileName, string fallback)
+        {
+            try {
+                string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiviRia", fileName);
+                if (File.Exists(path)) {
+                    string value = File.ReadAllText(path).Trim();
+                    if (value.Length > 0) return value;
+                }
+            } catch { }
+            return fallback;
         }
 
         /// <summary>
