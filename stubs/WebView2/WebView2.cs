@@ -203,7 +203,7 @@ namespace Microsoft.Web.WebView2.WinForms
         internal void Post(Action action) { ui.Post(_ => { if (!IsDisposed) action(); }, null); }
 
         private static readonly Regex Token = new Regex(
-            @"<!--.*?-->|<(script|style)\b.*?</\1\s*>|<(/?)([a-zA-Z0-9]+)((?:[^>""']|""[^""]*""|'[^']*')*)>|[^<]+|<",
+            @"<!--.*?-->|<![^>]*>|<(script|style)\b.*?</\1\s*>|<(/?)([a-zA-Z0-9]+)((?:[^>""']|""[^""]*""|'[^']*')*)>|[^<]+|<",
             RegexOptions.Singleline | RegexOptions.IgnoreCase);
         private static readonly Regex Attr = new Regex(@"([a-zA-Z_:-]+)\s*(?:=\s*(?:""([^""]*)""|'([^']*)'|([^\s""'>]+)))?");
         private static readonly HashSet<string> Blocks = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
@@ -253,7 +253,7 @@ namespace Microsoft.Web.WebView2.WinForms
                     if (Blocks.Contains(tag)) { Flush(text, linkHref, linkTarget); Break(); }
                     continue;
                 }
-                if (m.Value.StartsWith("<!--") || m.Groups[1].Success || inTitle) continue;
+                if (m.Value.StartsWith("<!") || m.Groups[1].Success || inTitle) continue;
                 string t = Regex.Replace(HttpUtility.HtmlDecode(m.Value), @"\s+", " ");
                 if (inButton) buttonText += t; else text.Append(t);
             }
