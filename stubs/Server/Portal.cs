@@ -1,0 +1,71 @@
+// Stand-in for the MiviRia portal: its API under /api, as the desktop app calls it. Signing in
+// trades the sign-in service's tokens for a session token (POST /api/auth/sso/desktop); every
+// other /api call carries that token as "Authorization: Bearer" and is refused with 401 without it.
+using System;
+using System.Collections.Generic;
+
+namespace MiviRia.Server
+{
+    internal class Portal
+    {
+        private readonly StubServer server;
+        /// <summary>Session token → its user.</summary>
+        private readonly Dictionary<string, User> sessions = new Dictionary<string, User>();
+
+        public Portal(StubServer server)
+        {
+            this.server = server;
+        }
+
+        public void Handle(Call call, string path)
+        {
+            if (path == "/api/auth/sso/desktop" && call.Method == "POST")
+            {
+                SignIn(call);
+                return;
+            }
+            if (path.StartsWith("/api/"))
+            {
+                User user;
+                string token = call.Bearer();
+                if (token == null || !sessions.TryGetValue(token, out user))
+                {
+                    call.Json(401, Call.Fail("Nejste přihlášeni."));
+                    return;
+                }
+            }
+            call.Json(404, Call.Fail("Nenalezeno."));
+        }
+
+        private User FindUser(string email)
+        {
+            return server.Data.users.Find(u => string.Equals(u.email, email, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>The sign-in service's tokens for a session; the user is made on first sign-in.</summary>
+        private void SignIn(Call call)
+        {
+            var body = call.JsonBody();
+            object idToken, accessToken, nonce;
+            body.TryGetValue("id_token", out idToken);
+            body.TryGetValue("access_token", out accessToken);
+            body.TryGetValue("nonce", out nonce);
+            var claims = server.SignIn.CheckTokens(idToken as string, accessToken as string);
+            if (claims == null || !(nonce is string) || !Equals(claims["nonce"], nonce))
+            {
+                call.Json(401, Call.Fail("Přihlášení přes Bezpečnou síť se nepodařilo ověřit."));
+                return;
+            }
+            string email = (string)claims["email"];
+            User user = FindUser(email);
+            if (user == null)
+            {
+                user = new User { id = "u" + (server.Data.users.Count + 1), email = email, name = (string)claims["name"], role = "FAMILY", phoneNumber = "" };
+                server.Data.users.Add(user);
+            }
+            string token = StubServer.RandomToken(32);
+            sessions[token] = user;
+            call.Json(200, new Dictionary<string, object> { { "success", true }, { "token", token }, { "user", user } });
+        }
+    }
+}

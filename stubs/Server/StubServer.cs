@@ -1,0 +1,196 @@
+// Stand-in for the two outside servers that MiviRia talks to: the "Bezpečná síť" sign-in service
+// (under /sso, SignInService.cs) and the MiviRia portal with its API (under /, Portal.cs). One
+// HttpListener on 127.0.0.1; all state lives in memory, seeded at start from seed.json beside
+// this assembly.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.Script.Serialization;
+
+namespace MiviRia.Server
+{
+    public class StubServer : IDisposable
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly object sync = new object();
+        internal readonly Seed Data;
+        internal readonly SignInService SignIn;
+        internal readonly Portal Portal;
+
+        public string BaseUrl { get; }
+
+        public StubServer(int port)
+        {
+            BaseUrl = "http://127.0.0.1:" + port;
+            string seed = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "seed.json");
+            Data = new JavaScriptSerializer().Deserialize<Seed>(File.ReadAllText(seed, Encoding.UTF8));
+            SignIn = new SignInService(this);
+            Portal = new Portal(this);
+            listener.Prefixes.Add(BaseUrl + "/");
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(Loop) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        private void Loop()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch { return; }
+                ThreadPool.QueueUserWorkItem(_ => Handle(new Call(context)));
+            }
+        }
+
+        /// <summary>One request at a time touches the state.</summary>
+        private void Handle(Call call)
+        {
+            try
+            {
+                string path = call.Request.Url.AbsolutePath;
+                lock (sync)
+                {
+                    if (path.StartsWith("/sso/")) SignIn.Handle(call, path.Substring(4));
+                    else Portal.Handle(call, path);
+                }
+            }
+            catch (Exception ex)
+            {
+                try { call.Json(500, Call.Fail(ex.Message)); } catch { }
+            }
+            finally
+            {
+                try { call.Response.Close(); } catch { }
+            }
+        }
+
+        /// <summary>A random token of the given number of bytes, Base64url without padding.</summary>
+        internal static string RandomToken(int bytes)
+        {
+            byte[] buf = new byte[bytes];
+            using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(buf);
+            return B64Url(buf);
+        }
+
+        internal static string B64Url(byte[] data)
+        {
+            return Convert.ToBase64String(data).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        }
+    }
+
+    /// <summary>One HTTP exchange: what was asked, and the ways to answer it.</summary>
+    internal class Call
+    {
+        public readonly HttpListenerRequest Request;
+        public readonly HttpListenerResponse Response;
+        private readonly NameValueCollection query;
+        private string body;
+
+        public Call(HttpListenerContext context)
+        {
+            Request = context.Request;
+            Response = context.Response;
+            query = HttpUtility.ParseQueryString(Request.Url.Query);
+        }
+
+        public string Method { get { return Request.HttpMethod; } }
+
+        public string Query(string name) { return query[name]; }
+
+        public string Body()
+        {
+            if (body == null)
+                using (var reader = new StreamReader(Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
+            return body;
+        }
+
+        public NameValueCollection Form() { return HttpUtility.ParseQueryString(Body()); }
+
+        public Dictionary<string, object> JsonBody()
+        {
+            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Body()) ?? new Dictionary<string, object>();
+        }
+
+        /// <summary>The token of "Authorization: Bearer …", or null.</summary>
+        public string Bearer()
+        {
+            string h = Request.Headers["Authorization"];
+            return h != null && h.StartsWith("Bearer ") ? h.Substring(7).Trim() : null;
+        }
+
+        public static Dictionary<string, object> Fail(string error)
+        {
+            return new Dictionary<string, object> { { "success", false }, { "error", error } };
+        }
+
+        public void Json(int status, object value)
+        {
+            Send(status, "application/json; charset=utf-8", new JavaScriptSerializer().Serialize(value));
+        }
+
+        public void Html(int status, string title, string bodyHtml)
+        {
+            Send(status, "text/html; charset=utf-8",
+                "<!doctype html><html lang=\"cs\"><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(title) +
+                "</title></head><body>" + bodyHtml + "</body></html>");
+        }
+
+        public void Redirect(string url)
+        {
+            Response.StatusCode = 302;
+            Response.AddHeader("Location", url);
+        }
+
+        private void Send(int status, string contentType, string text)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            Response.StatusCode = status;
+            Response.ContentType = contentType;
+            Response.ContentLength64 = data.Length;
+            Response.OutputStream.Write(data, 0, data.Length);
+        }
+    }
+
+    /// <summary>The contents of seed.json.</summary>
+    internal class Seed
+    {
+        /// <summary>client_id values the sign-in service accepts.</summary>
+        public List<string> clients = new List<string>();
+        /// <summary>Sign-in accounts of Bezpečná síť.</summary>
+        public List<Account> accounts = new List<Account>();
+        /// <summary>MiviRia users of the portal, found by e-mail.</summary>
+        public List<User> users = new List<User>();
+        /// <summary>One row a direction: what friendEmail is to userEmail.</summary>
+        public List<Friendship> friendships = new List<Friendship>();
+    }
+
+    internal class Account
+    {
+        public string login, email, name, password;
+    }
+
+    internal class User
+    {
+        public string id, email, name, role, phoneNumber;
+    }
+
+    internal class Friendship
+    {
+        public string userEmail, friendEmail, relationship;
+    }
+}
