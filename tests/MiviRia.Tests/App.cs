@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Windows.Forms;
+using MiviRia.Desktop;
+using MiviRia.Server;
+using Xunit;
+
+namespace MiviRia.Tests
+{
+    /// <summary>
+    /// The desktop client as the README starts it: the stand-in server on a free port, server.txt
+    /// and sso.txt pointing at it, then the main window.
+    /// </summary>
+    public static class App
+    {
+        private static StubServer server;
+
+        public static string SettingsDir
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiviRia"); }
+        }
+
+        public static string SessionFile
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "MiviRia", "session.json"); }
+        }
+
+        /// <summary>Points the app at the stand-in (started once) and opens the main window.</summary>
+        public static MainForm Start(bool keepSession = false)
+        {
+            if (server == null)
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                server = new StubServer(port);
+                server.Start();
+            }
+            Directory.CreateDirectory(SettingsDir);
+            File.WriteAllText(Path.Combine(SettingsDir, "server.txt"), server.BaseUrl);
+            File.WriteAllText(Path.Combine(SettingsDir, "sso.txt"), server.BaseUrl + "/sso");
+            File.Delete(Path.Combine(SettingsDir, "language.txt"));
+            if (!keepSession) File.Delete(SessionFile);
+            return Ui.Run(() =>
+            {
+                WebViewSupport.Prepare();
+                var form = new MainForm();
+                form.Show();
+                return form;
+            });
+        }
+
+        /// <summary>Clicks a button whose handler may open a modal dialog.</summary>
+        public static void Click(Control root, string text)
+        {
+            Button button = Ui.Run(() => Ui.Find<Button>(root, text));
+            Assert.NotNull(button);
+            Ui.Start(() => button.PerformClick());
+        }
+
+        /// <summary>The sign-in window, once its page shows the form with the given input.</summary>
+        public static SsoLoginForm SignInPage(string inputName)
+        {
+            SsoLoginForm page = null;
+            Assert.True(Ui.WaitFor(() =>
+            {
+                page = Application.OpenForms.OfType<SsoLoginForm>().FirstOrDefault();
+                return page != null && Ui.All(page).OfType<TextBox>().Any(t => t.Name == inputName);
+            }), "the sign-in page did not show its form");
+            return page;
+        }
+
+        public static TextBox Input(SsoLoginForm page, string name)
+        {
+            return Ui.Run(() => Ui.All(page).OfType<TextBox>().Single(t => t.Name == name));
+        }
+
+        /// <summary>Fills the page's form (name, value pairs) and presses its submit button.</summary>
+        public static void Submit(SsoLoginForm page, string button, params string[] fields)
+        {
+            Ui.Run(() =>
+            {
+                for (int i = 0; i < fields.Length; i += 2) Ui.All(page).OfType<TextBox>().Single(t => t.Name == fields[i]).Text = fields[i + 1];
+                Ui.Find<Button>(page, button).PerformClick();
+            });
+        }
+
+        /// <summary>Waits until the header names the signed-in user.</summary>
+        public static void AssertSignedIn(MainForm form, string name)
+        {
+            Assert.True(Ui.WaitFor(() => Ui.Find<Label>(form, "MiviRia  |  " + name) != null), "the header does not show " + name);
+        }
+
+        /// <summary>Logs out through the top bar, confirmed, and closes the window.</summary>
+        public static void SignOut(MainForm form)
+        {
+            Ui.MessageBoxAnswer = DialogResult.Yes;
+            try
+            {
+                Click(form, "Odhlásit");
+                Assert.True(Ui.WaitFor(() => Ui.Find<Button>(form, "Přihlásit přes Bezpečnou síť") != null), "the login view did not come back");
+            }
+            finally
+            {
+                Ui.MessageBoxAnswer = DialogResult.OK;
+            }
+        }
+    }
+}
