@@ -76,7 +76,12 @@ namespace MiviRia.Tests
 
         public static TextBox Input(SsoLoginForm page, string name)
         {
-            return Ui.Run(() => Ui.All(page).OfType<TextBox>().Single(t => t.Name == name));
+            return Ui.Run(() => Box(page, name));
+        }
+
+        private static TextBox Box(SsoLoginForm page, string name)
+        {
+            return Ui.All(page).OfType<TextBox>().Single(t => t.Name == name);
         }
 
         /// <summary>Fills the page's form (name, value pairs) and presses its submit button.</summary>
@@ -84,7 +89,7 @@ namespace MiviRia.Tests
         {
             Ui.Run(() =>
             {
-                for (int i = 0; i < fields.Length; i += 2) Ui.All(page).OfType<TextBox>().Single(t => t.Name == fields[i]).Text = fields[i + 1];
+                for (int i = 0; i < fields.Length; i += 2) Box(page, fields[i]).Text = fields[i + 1];
                 Ui.Find<Button>(page, button).PerformClick();
             });
         }
