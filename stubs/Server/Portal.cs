@@ -6,15 +6,19 @@ using System.Collections.Generic;
 
 namespace MiviRia.Server
 {
-    internal class Portal
+    internal partial class Portal
     {
         private readonly StubServer server;
         /// <summary>Session token → its user.</summary>
         private readonly Dictionary<string, User> sessions = new Dictionary<string, User>();
+        private int lastId = 1000;
 
         public Portal(StubServer server)
         {
             this.server = server;
+            long now = Now();
+            foreach (Message m in server.Data.messages) m.timestamp = now - m.minutesAgo * 60000L;
+            foreach (Reminder r in server.Data.reminders) r.date = DateTime.Today.AddDays(r.days).ToString("yyyy-MM-dd");
         }
 
         public void Handle(Call call, string path)
@@ -33,8 +37,30 @@ namespace MiviRia.Server
                     call.Json(401, Call.Fail("Nejste přihlášeni."));
                     return;
                 }
+                switch (call.Method + " " + path)
+                {
+                    case "GET /api/friends": Friends(call, user); return;
+                    case "GET /api/contacts": Contacts(call, user); return;
+                    case "GET /api/messages": Messages(call, user); return;
+                    case "POST /api/messages": SendMessage(call, user); return;
+                    case "GET /api/blocks": Blocks(call, user); return;
+                    case "GET /api/reminders": Reminders(call, user); return;
+                    case "POST /api/reminders": SaveReminder(call, user); return;
+                    case "DELETE /api/reminders": DeleteReminder(call, user); return;
+                }
             }
             call.Json(404, Call.Fail("Nenalezeno."));
+        }
+
+        private static long Now()
+        {
+            return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+        }
+
+        /// <summary>A new id with the given prefix: m for messages, r for reminders.</summary>
+        private string NewId(string prefix)
+        {
+            return prefix + (++lastId);
         }
 
         private User FindUser(string email)

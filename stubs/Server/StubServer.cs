@@ -177,6 +177,12 @@ namespace MiviRia.Server
         public List<User> users = new List<User>();
         /// <summary>One row a direction: what friendEmail is to userEmail.</summary>
         public List<Friendship> friendships = new List<Friendship>();
+        /// <summary>Messages between two users; minutesAgo sets their time at start.</summary>
+        public List<Message> messages = new List<Message>();
+        /// <summary>Who has blocked whom, and whether the blocked one has sent the one apology.</summary>
+        public List<Block> blocks = new List<Block>();
+        /// <summary>Calendar reminders; days (from today) sets their date at start.</summary>
+        public List<Reminder> reminders = new List<Reminder>();
     }
 
     internal class Account
@@ -192,5 +198,28 @@ namespace MiviRia.Server
     internal class Friendship
     {
         public string userEmail, friendEmail, relationship;
+    }
+
+    internal class Message
+    {
+        public string id, senderEmail, senderName, receiverEmail, content;
+        /// <summary>Epoch milliseconds (UTC).</summary>
+        public long timestamp;
+        [ScriptIgnore] public int minutesAgo;
+    }
+
+    internal class Block
+    {
+        public string blockerEmail, blockedEmail;
+        public bool apologySent;
+    }
+
+    internal class Reminder
+    {
+        /// <summary>date is yyyy-MM-dd; category LEKY, LEKAR, RODINA or OSTATNI; targetType PERSONAL, FAMILY or MEMBER.</summary>
+        public string id, title, description, date, time, category, creatorName, targetName;
+        public bool completed;
+        [ScriptIgnore] public string creatorEmail, targetEmail, targetType;
+        [ScriptIgnore] public int days;
     }
 }
