@@ -354,6 +354,12 @@ namespace MiviRia.Desktop
 
             messageBox.Controls.Add(txtChatMessage);
             messageBox.Controls.Add(btnSendChatMessage);
+            // The thread's width is not known while the view is built, so the send button is put
+            // against the box's right edge by hand on every resize and the input takes the rest.
+            messageBox.Resize += (s, e) => {
+                btnSendChatMessage.Left = messageBox.ClientSize.Width - btnSendChatMessage.Width - 16;
+                txtChatMessage.Width = btnSendChatMessage.Left - txtChatMessage.Left - 20;
+            };
 
             chatMessagesPanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.FromArgb(241, 245, 249), Padding = new Padding(16) };
             // The stream container is kept at least 400 px wide. Its left margin and the 32 px

@@ -390,10 +390,11 @@ namespace MiviRia.Desktop
                 // Each card's handler captures its own contact c.
                 btnChat.Click += (s, e) =>
                 {
-                    SwitchTab("messages");
-                    // This is set before loading because the empty-thread placeholder reads
-                    // activeChatFriend.name.
+                    // This is set before switching, so the messages view selects this contact
+                    // (title, thread and block banner) and the empty-thread placeholder reads its
+                    // name.
                     activeChatFriend = c;
+                    SwitchTab("messages");
                     LoadChatMessages(c.email, true);
                 };
 
