@@ -54,6 +54,16 @@ namespace MiviRia.Tests
             });
         }
 
+        /// <summary>Opens the main window and signs in through the login button.</summary>
+        public static MainForm SignIn(string login, string password, string name)
+        {
+            var form = Start();
+            Click(form, "Přihlásit přes Bezpečnou síť");
+            Submit(SignInPage("login"), "Přihlásit", "login", login, "password", password);
+            AssertSignedIn(form, name);
+            return form;
+        }
+
         /// <summary>Clicks a button whose handler may open a modal dialog.</summary>
         public static void Click(Control root, string text)
         {
@@ -92,6 +102,12 @@ namespace MiviRia.Tests
                 for (int i = 0; i < fields.Length; i += 2) Box(page, fields[i]).Text = fields[i + 1];
                 Ui.Find<Button>(page, button).PerformClick();
             });
+        }
+
+        /// <summary>Whether a label with exactly this text is on the window.</summary>
+        public static bool Shows(Control root, string text)
+        {
+            return Ui.Run(() => Ui.All(root).OfType<Label>().Any(l => l.Text == text));
         }
 
         /// <summary>Waits until the header names the signed-in user.</summary>

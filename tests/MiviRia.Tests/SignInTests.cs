@@ -11,10 +11,7 @@ namespace MiviRia.Tests
         [Fact]
         public void LoginButtonSignsInAndTheSessionSurvivesARestartUntilLogout()
         {
-            var form = App.Start();
-            App.Click(form, "Přihlásit přes Bezpečnou síť");
-            App.Submit(App.SignInPage("login"), "Přihlásit", "login", "jana", "password", "<demo-password-family>");
-            App.AssertSignedIn(form, "Dcera Jana");
+            var form = App.SignIn("jana", "<demo-password-family>", "Dcera Jana");
             Assert.Contains("\"token\":\"", File.ReadAllText(App.SessionFile));
             Ui.Run(() => form.Dispose());
 
