@@ -1,7 +1,6 @@
 // Stand-in for the MiviRia portal (continued): the user's network – friends, contacts, the
 // messages between two users and the blocks between them. A user who is blocked may send the
 // blocker one message of apology; after that, nothing more until the block is lifted.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -17,11 +16,6 @@ namespace MiviRia.Server
             return server.Data.friendships
                 .Where(f => Same(f.userEmail, user.email) && FamilyWords.Contains(f.relationship))
                 .Select(f => f.friendEmail).ToList();
-        }
-
-        private static bool Same(string a, string b)
-        {
-            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>GET /api/friends: everyone the user has a friendship with, and what they are to the user.</summary>

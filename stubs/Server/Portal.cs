@@ -63,9 +63,15 @@ namespace MiviRia.Server
             return prefix + (++lastId);
         }
 
+        /// <summary>E-mails are compared without regard to case.</summary>
+        private static bool Same(string a, string b)
+        {
+            return string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+        }
+
         private User FindUser(string email)
         {
-            return server.Data.users.Find(u => string.Equals(u.email, email, StringComparison.OrdinalIgnoreCase));
+            return server.Data.users.Find(u => Same(u.email, email));
         }
 
         /// <summary>The sign-in service's tokens for a session; the user is made on first sign-in.</summary>
