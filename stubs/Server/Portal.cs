@@ -1,8 +1,10 @@
 // Stand-in for the MiviRia portal: its API under /api, as the desktop app calls it. Signing in
 // trades the sign-in service's tokens for a session token (POST /api/auth/sso/desktop); every
 // other /api call carries that token as "Authorization: Bearer" and is refused with 401 without it.
+// The wall's pictures (/obrazky/…) are loaded without a token.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace MiviRia.Server
 {
@@ -19,6 +21,12 @@ namespace MiviRia.Server
             long now = Now();
             foreach (Message m in server.Data.messages) m.timestamp = now - m.minutesAgo * 60000L;
             foreach (Reminder r in server.Data.reminders) r.date = DateTime.Today.AddDays(r.days).ToString("yyyy-MM-dd");
+            foreach (Post p in server.Data.posts)
+            {
+                p.timestamp = now - p.minutesAgo * 60000L;
+                if (p.imageUrl != null && p.imageUrl.StartsWith("/")) p.imageUrl = server.BaseUrl + p.imageUrl;
+                p.images = p.images.Select(i => i.StartsWith("/") ? server.BaseUrl + i : i).ToList();
+            }
         }
 
         public void Handle(Call call, string path)
@@ -26,6 +34,11 @@ namespace MiviRia.Server
             if (path == "/api/auth/sso/desktop" && call.Method == "POST")
             {
                 SignIn(call);
+                return;
+            }
+            if (path.StartsWith("/obrazky/") && call.Method == "GET")
+            {
+                Picture(call, path.Substring(9));
                 return;
             }
             if (path.StartsWith("/api/"))
@@ -47,6 +60,13 @@ namespace MiviRia.Server
                     case "GET /api/reminders": Reminders(call, user); return;
                     case "POST /api/reminders": SaveReminder(call, user); return;
                     case "DELETE /api/reminders": DeleteReminder(call, user); return;
+                    case "GET /api/posts": Posts(call, user); return;
+                    case "POST /api/posts": CreatePost(call, user); return;
+                    case "DELETE /api/posts": DeletePost(call, user); return;
+                    case "POST /api/reports": Report(call, user); return;
+                    case "POST /api/translate": Translate(call); return;
+                    case "POST /api/sos": Sos(call, user); return;
+                    case "PATCH /api/auth/me": UpdateMe(call, user); return;
                 }
             }
             call.Json(404, Call.Fail("Nenalezeno."));
@@ -57,7 +77,7 @@ namespace MiviRia.Server
             return (long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
 
-        /// <summary>A new id with the given prefix: m for messages, r for reminders.</summary>
+        /// <summary>A new id with the given prefix: m for messages, r for reminders, p for posts.</summary>
         private string NewId(string prefix)
         {
             return prefix + (++lastId);

@@ -123,7 +123,7 @@ namespace MiviRia.Server
 
         public Dictionary<string, object> JsonBody()
         {
-            return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(Body()) ?? new Dictionary<string, object>();
+            return new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Deserialize<Dictionary<string, object>>(Body()) ?? new Dictionary<string, object>();
         }
 
         /// <summary>The token of "Authorization: Bearer …", or null.</summary>
@@ -140,7 +140,8 @@ namespace MiviRia.Server
 
         public void Json(int status, object value)
         {
-            Send(status, "application/json; charset=utf-8", new JavaScriptSerializer().Serialize(value));
+            // Posts carry their photos as data URIs, so the serializer's length limit is lifted.
+            Send(status, "application/json; charset=utf-8", new JavaScriptSerializer { MaxJsonLength = int.MaxValue }.Serialize(value));
         }
 
         public void Html(int status, string title, string bodyHtml)
@@ -158,7 +159,11 @@ namespace MiviRia.Server
 
         private void Send(int status, string contentType, string text)
         {
-            byte[] data = Encoding.UTF8.GetBytes(text);
+            Send(status, contentType, Encoding.UTF8.GetBytes(text));
+        }
+
+        public void Send(int status, string contentType, byte[] data)
+        {
             Response.StatusCode = status;
             Response.ContentType = contentType;
             Response.ContentLength64 = data.Length;
@@ -183,6 +188,8 @@ namespace MiviRia.Server
         public List<Block> blocks = new List<Block>();
         /// <summary>Calendar reminders; days (from today) sets their date at start.</summary>
         public List<Reminder> reminders = new List<Reminder>();
+        /// <summary>Posts on the wall; minutesAgo sets their time, and an image path from / is made absolute, at start.</summary>
+        public List<Post> posts = new List<Post>();
     }
 
     internal class Account
@@ -221,5 +228,17 @@ namespace MiviRia.Server
         public bool completed;
         [ScriptIgnore] public string creatorEmail, targetEmail, targetType;
         [ScriptIgnore] public int days;
+    }
+
+    internal class Post
+    {
+        public string id, authorId, authorName, authorEmail, content, imageUrl, videoUrl, visibility;
+        public List<string> images = new List<string>();
+        /// <summary>url, title, isYouTube… as the composer sends them, or null.</summary>
+        public Dictionary<string, object> linkPreview;
+        public bool isAnnouncement;
+        /// <summary>Epoch milliseconds (UTC).</summary>
+        public long timestamp;
+        [ScriptIgnore] public int minutesAgo;
     }
 }
