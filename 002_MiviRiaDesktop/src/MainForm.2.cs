@@ -34,6 +34,9 @@ namespace MiviRia.Desktop
                 AutoSize = true,
                 Location = new Point(170, 20)
             };
+            // The title grows with the signed-in user's name; the status moves along so the title
+            // does not cover it.
+            lblAppTitle.SizeChanged += (s, e) => lblStatus.Left = Math.Max(170, lblAppTitle.Right + 12);
 
             // Right aligned buttons (positioned in RelayoutTopRows)
             btnSos = new Button

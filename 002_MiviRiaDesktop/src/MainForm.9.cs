@@ -102,7 +102,9 @@ namespace MiviRia.Desktop
                 BackColor = Color.Black
             };
 
-            Panel bottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 60, BackColor = Color.FromArgb(30, 41, 59) };
+            // The panel starts as wide as the window, so the right-anchored Next button keeps its
+            // place when docking sizes the panel.
+            Panel bottomPanel = new Panel { Dock = DockStyle.Bottom, Height = 60, Width = viewerForm.ClientSize.Width, BackColor = Color.FromArgb(30, 41, 59) };
             // Initial text is replaced by update() before the window is shown.
             Label lblCounter = new Label
             {

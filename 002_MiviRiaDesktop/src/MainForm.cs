@@ -157,11 +157,12 @@ namespace MiviRia.Desktop
 
             // Timer pro synchronizaci příspěvků na zdi
             backgroundSyncTimer = new Timer();
-            // The wall is refreshed every 25 s, and only while the wall tab is visible and a user
-            // is signed in.
+            // The wall is refreshed every 25 s, and only while the wall tab is visible, a user
+            // is signed in and the composer holds no unsent text or photos, which the refresh
+            // would discard by rebuilding the composer.
             backgroundSyncTimer.Interval = 25000;
             backgroundSyncTimer.Tick += delegate {
-                if (currentUser != null && activeTab == "wall") {
+                if (currentUser != null && activeTab == "wall" && txtPostContent.Text.Length == 0 && selectedImagesBase64.Count == 0) {
                     RefreshFeedData(false);
                 }
             };
