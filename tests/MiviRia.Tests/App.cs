@@ -54,6 +54,21 @@ namespace MiviRia.Tests
             });
         }
 
+        /// <summary>Stops the stand-in, as when the server cannot be reached; the next Start begins a fresh one.</summary>
+        public static void StopServer()
+        {
+            server.Dispose();
+            server = null;
+        }
+
+        /// <summary>The open window with this title, once it shows.</summary>
+        public static Form Dialog(string title)
+        {
+            Form dialog = null;
+            Assert.True(Ui.WaitFor(() => (dialog = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Text == title)) != null), "no window " + title);
+            return dialog;
+        }
+
         /// <summary>Opens the main window and signs in through the login button.</summary>
         public static MainForm SignIn(string login, string password, string name)
         {
