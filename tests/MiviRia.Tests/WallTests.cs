@@ -125,7 +125,7 @@ namespace MiviRia.Tests
             lock (Ui.MessageBoxTexts) Ui.MessageBoxTexts.Clear();
             App.Click(dialog, "Odeslat na podporu");
             Assert.True(Ui.WaitFor(() => Ui.MessageBoxTexts.Contains("Vyplňte prosím popis problému.")), "no warning on an empty description");
-            Assert.False(Ui.MessageBoxTexts.Any(t => t.Contains("tiketu")));
+            Assert.DoesNotContain(Ui.MessageBoxTexts, t => t.Contains("tiketu"));
 
             Ui.Run(() => Ui.All(dialog).OfType<TextBox>().Single().Text = "Nejde mi zvětšit písmo.");
             App.Click(dialog, "Odeslat na podporu");
