@@ -45,11 +45,8 @@ namespace MiviRia.Tests
             App.Click(form, "Nastavení");
             Assert.True(Ui.WaitFor(() => Ui.All(form).OfType<TextBox>().Any(t => t.Text == "MUDr. Jan Novák")), "the settings did not open");
             TextBox pass = Box(form, t => t.PasswordChar == '•' && t.Top == 74), confirm = Box(form, t => t.PasswordChar == '•' && t.Top == 136);
-            Ui.Run(() =>
-            {
-                Ui.All(form).OfType<TextBox>().Single(t => t.Text == "MUDr. Jan Novák").Text = "MUDr. Jan Novák st.";
-                Ui.All(form).OfType<TextBox>().Single(t => t.Text == "+420 601 111 004").Text = "+420 777 000 111";
-            });
+            TextBox name = Box(form, t => t.Text == "MUDr. Jan Novák"), phone = Box(form, t => t.Text == "+420 601 111 004");
+            Ui.Run(() => { name.Text = "MUDr. Jan Novák st."; phone.Text = "+420 777 000 111"; });
             lock (Ui.MessageBoxTexts) Ui.MessageBoxTexts.Clear();
 
             // A short or unrepeated password is refused, and nothing is saved.
