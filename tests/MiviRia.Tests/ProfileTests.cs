@@ -80,6 +80,7 @@ namespace MiviRia.Tests
             Assert.False(Ui.Run(() => Ui.All(form).OfType<TextBox>().Any(t => t.PasswordChar == '•')));
             App.SignOut(form);
             Ui.Run(() => form.Dispose());
+            App.StopServer(); // the next test meets the seed's doctor again
         }
     }
 }

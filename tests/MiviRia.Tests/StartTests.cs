@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using MiviRia.Desktop;
 using Xunit;
@@ -9,6 +10,9 @@ namespace MiviRia.Tests
         [Fact]
         public void WithoutSavedSessionTheLoginViewIsShown()
         {
+            // No session, and the language that the setup test may have chosen is dropped.
+            File.Delete(App.SessionFile);
+            File.Delete(Path.Combine(App.SettingsDir, "language.txt"));
             Ui.Run(() =>
             {
                 // As Program.Main does: the browser support is prepared before the main window.
