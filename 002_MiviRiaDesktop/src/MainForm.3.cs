@@ -476,7 +476,7 @@ namespace MiviRia.Desktop
                 return;
             }
             string lang = userPreferredLang ?? "cs";
-            string url = "https://family-portal.example/hry?lang=" + Uri.EscapeDataString(lang);
+            string url = ApiBase + "/hry?lang=" + Uri.EscapeDataString(lang);
             WebPageForm form = new WebPageForm(
                 "🎮 " + Translate("navGames", "Hry a lekce") + " – MiviRia",
                 url, authToken, null, userPreferredLang, ApiBase)
@@ -496,7 +496,7 @@ namespace MiviRia.Desktop
                     "MiviRia", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
-            WebPageForm clubsForm = new WebPageForm("☕ " + Translate("navClubs", "Kluby") + " – MiviRia", "https://family-portal.example/kluby", authToken, null, userPreferredLang, ApiBase);
+            WebPageForm clubsForm = new WebPageForm("☕ " + Translate("navClubs", "Kluby") + " – MiviRia", ApiBase + "/kluby", authToken, null, userPreferredLang, ApiBase);
             clubsForm.Show(this);
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the MiviRia portal: its API under /api, as the desktop app calls it. Signing in
 // trades the sign-in service's tokens for a session token (POST /api/auth/sso/desktop); every
 // other /api call carries that token as "Authorization: Bearer" and is refused with 401 without it.
-// The wall's pictures (/obrazky/…) are loaded without a token.
+// The wall's pictures (/obrazky/…) and the web app's pages (Portal.Pages.cs) are loaded without a token.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,6 +41,7 @@ namespace MiviRia.Server
                 Picture(call, path.Substring(9));
                 return;
             }
+            if (Page(call, path)) return;
             if (path.StartsWith("/api/"))
             {
                 User user;

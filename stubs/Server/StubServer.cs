@@ -33,6 +33,8 @@ namespace MiviRia.Server
             SignIn = new SignInService(this);
             Portal = new Portal(this);
             listener.Prefixes.Add(BaseUrl + "/");
+            // The games, which lie off the web app's origin, are reached under localhost.
+            listener.Prefixes.Add("http://localhost:" + port + "/");
         }
 
         public void Start()

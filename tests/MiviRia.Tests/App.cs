@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using MiviRia.Desktop;
 using MiviRia.Server;
@@ -85,6 +86,17 @@ namespace MiviRia.Tests
             Button button = Ui.Run(() => Ui.Find<Button>(root, text));
             Assert.NotNull(button);
             Ui.Start(() => button.PerformClick());
+        }
+
+        /// <summary>Clicks a page's link as the mouse would.</summary>
+        public static void ClickLink(Control root, string text)
+        {
+            Ui.Run(() =>
+            {
+                LinkLabel link = Ui.Find<LinkLabel>(root, text);
+                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+            });
         }
 
         /// <summary>The sign-in window, once its page shows the form with the given input.</summary>

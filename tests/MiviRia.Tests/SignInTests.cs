@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -64,14 +63,7 @@ namespace MiviRia.Tests
         {
             var form = App.Start();
             App.Click(form, "Přihlásit přes Bezpečnou síť");
-            var page = App.SignInPage("login");
-            Ui.Run(() =>
-            {
-                // The stand-in page's "Zrušit" link, clicked as the mouse would.
-                LinkLabel cancel = Ui.Find<LinkLabel>(page, "Zrušit");
-                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(cancel, new object[] { new LinkLabelLinkClickedEventArgs(cancel.Links[0]) });
-            });
+            App.ClickLink(App.SignInPage("login"), "Zrušit");
             Assert.True(Ui.WaitFor(() => Ui.Find<Label>(form, "Přihlášení přes Bezpečnou síť bylo zrušeno.") != null));
             Assert.False(File.Exists(App.SessionFile));
             Ui.Run(() => form.Dispose());
