@@ -35,8 +35,8 @@ namespace MiviRia.Desktop
                 Location = new Point(170, 20)
             };
             // The title grows with the signed-in user's name; the status moves along so the title
-            // does not cover it.
-            lblAppTitle.SizeChanged += (s, e) => lblStatus.Left = Math.Max(170, lblAppTitle.Right + 12);
+            // does not cover it, and it lies under the buttons, so a long name never hides them.
+            lblAppTitle.SizeChanged += (s, e) => { lblStatus.Left = Math.Max(170, lblAppTitle.Right + 12); lblStatus.SendToBack(); };
 
             // Right aligned buttons (positioned in RelayoutTopRows)
             btnSos = new Button
