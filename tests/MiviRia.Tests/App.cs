@@ -58,7 +58,7 @@ namespace MiviRia.Tests
         /// <summary>Stops the stand-in, as when the server cannot be reached; the next Start begins a fresh one.</summary>
         public static void StopServer()
         {
-            server.Dispose();
+            if (server != null) server.Dispose();
             server = null;
         }
 
@@ -157,5 +157,11 @@ namespace MiviRia.Tests
                 Ui.MessageBoxAnswer = DialogResult.OK;
             }
         }
+    }
+
+    /// <summary>Each test meets the seed as it is, whatever ran before it: the stand-in starts afresh.</summary>
+    public abstract class AppTest
+    {
+        protected AppTest() { App.StopServer(); }
     }
 }

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class CalendarTests
+    public class CalendarTests : AppTest
     {
         /// <summary>The buttons of the day card titled so.</summary>
         private static Button[] CardButtons(MainForm form, string title)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class GamesTests
+    public class GamesTests : AppTest
     {
         /// <summary>The page window with this title, once its main view (the game panel's lies deeper) has loaded the given address.</summary>
         private static WebPageForm Page(string title, string address)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class LanguageTests
+    public class LanguageTests : AppTest
     {
         [Fact]
         public void FlagsSwitchTheTextsAndTheCalendarMonth()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class MessagesTests
+    public class MessagesTests : AppTest
     {
         private static ListBox Conversations(MainForm form)
         {

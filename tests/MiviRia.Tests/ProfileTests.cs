@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class ProfileTests
+    public class ProfileTests : AppTest
     {
         [Fact]
         public void SosReachesTheFamilyOrShowsTheEmergencyNumbers()
@@ -80,7 +80,6 @@ namespace MiviRia.Tests
             Assert.False(Ui.Run(() => Ui.All(form).OfType<TextBox>().Any(t => t.PasswordChar == '•')));
             App.SignOut(form);
             Ui.Run(() => form.Dispose());
-            App.StopServer(); // the next test meets the seed's doctor again
         }
     }
 }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class SignInTests
+    public class SignInTests : AppTest
     {
         [Fact]
         public void LoginButtonSignsInAndTheSessionSurvivesARestartUntilLogout()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class TopBarTests
+    public class TopBarTests : AppTest
     {
         [Fact]
         public void GuidesShowTheirCardsAndTheTopBarSwitchesSizeContrastAndFullScreen()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace MiviRia.Tests
 {
-    public class WallTests
+    public class WallTests : AppTest
     {
         private static MainForm SignInBabicka()
         {
