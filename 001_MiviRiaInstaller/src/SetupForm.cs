@@ -1081,10 +1081,19 @@ namespace MiviRia.Installer
                         key.SetValue("Publisher", "MiviRia Team");
                         key.SetValue("InstallLocation", installDir);
                         key.SetValue("DisplayIcon", icoPath);
-                        // Uninstalling runs this command, which recursively and silently deletes
-                        // the whole install folder. The path is wrapped in quotes so that folders
+                        // Uninstalling runs this command. It deletes only what setup wrote: the exe
+                        // and icon, the shortcuts, the config files and this entry; rd without /s
+                        // removes a folder only when nothing else is left in it, so other files in
+                        // a chosen folder stay. The paths are wrapped in quotes so that folders
                         // containing spaces survive the cmd parsing.
-                        key.SetValue("UninstallString", "cmd.exe /c rd /s /q \"" + installDir + "\"");
+                        string configDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MiviRia");
+                        string startMenuDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.StartMenu), "Programs", "MiviRia");
+                        key.SetValue("UninstallString", string.Format(
+                            "cmd.exe /c del /f /q \"{0}\" \"{1}\" & rd \"{2}\" & del /f /q \"{3}\" \"{4}\" & rd \"{5}\" & del /f /q \"{6}\" \"{7}\" & rd \"{8}\" & reg delete \"HKCU\\{9}\" /f",
+                            exePath, icoPath, installDir,
+                            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "MiviRia.lnk"),
+                            Path.Combine(startMenuDir, "MiviRia.lnk"), startMenuDir,
+                            Path.Combine(configDir, "server.txt"), Path.Combine(configDir, "language.txt"), configDir, regKeyPath));
                         // NoModify and NoRepair are stored as DWORD 1, so Windows offers only the
                         // Uninstall action for this entry.
                         key.SetValue("NoModify", 1, RegistryValueKind.DWord);
