@@ -102,10 +102,6 @@ namespace MiviRia.Desktop
             {
                 authToken = user.token;
             }
-            if (user != null)
-            {
-                SaveSession(user);
-            }
 
             // The header and tab row must already exist at this point. Only the flag bar is
             // allowed to be missing.
@@ -431,8 +427,7 @@ namespace MiviRia.Desktop
                     authToken
                 );
                 this.authToken = authToken;
-                // SetCurrentUser below also saves the session whenever the profile is not null, so
-                // the file is written whatever remember is set to.
+                // The session is written to disk only when remember is set.
                 if (remember) SaveSession(profile);
                 SetCurrentUser(profile);
             }
@@ -555,8 +550,7 @@ namespace MiviRia.Desktop
                             }
                         }
 
-                        // SetCurrentUser repeats the name repair and the token assignment, and it
-                        // also writes the session back to disk.
+                        // SetCurrentUser repeats the name repair and the token assignment.
                         if (!string.IsNullOrEmpty(user.token)) authToken = user.token;
                         SetCurrentUser(user);
                         return;

@@ -283,10 +283,11 @@ namespace MiviRia.Desktop
                     PatchApiJson("/api/auth/me", bodyJson);
 
                     // The local user and saved session change only after PatchApiJson returns. If
-                    // it throws, control jumps to the catch and nothing local is touched.
+                    // it throws, control jumps to the catch and nothing local is touched. The session
+                    // file is rewritten only if it exists, that is, if the user chose to be remembered.
                     currentUser.name = newName;
                     currentUser.phoneNumber = newPhone;
-                    SaveSession(currentUser);
+                    if (File.Exists(sessionFile)) SaveSession(currentUser);
 
                     // The window title shows the user name, so it is refreshed to match the saved
                     // name.

@@ -580,6 +580,7 @@ namespace MiviRia.Desktop
                     .Replace("zprÃ¡v", "zpráv")
                     .Replace("ÄŒeÅ¡tina", "Čeština")
                     .Replace("SlovenÄ ina", "Slovenčina")
+                    .Replace("Ä›", "ě")
                     .Replace("Ä", "č")
                     .Replace("Ã¡", "á")
                     .Replace("Ã©", "é")
@@ -588,7 +589,6 @@ namespace MiviRia.Desktop
                     .Replace("Å¡", "š")
                     .Replace("Å¾", "ž")
                     .Replace("Å™", "ř")
-                    .Replace("Ä›", "ě")
                     .Replace("Å¯", "ů")
                     .Replace("Ãº", "ú");
         }

@@ -137,10 +137,10 @@ namespace MiviRia.Tests
             return Ui.Run(() => Ui.All(root).OfType<Label>().Any(l => l.Text == text));
         }
 
-        /// <summary>Waits until the header names the signed-in user.</summary>
+        /// <summary>Waits until the header, shown, names the signed-in user.</summary>
         public static void AssertSignedIn(MainForm form, string name)
         {
-            Assert.True(Ui.WaitFor(() => Ui.Find<Label>(form, "MiviRia  |  " + name) != null), "the header does not show " + name);
+            Assert.True(Ui.WaitFor(() => Ui.Find<Label>(form, "MiviRia  |  " + name)?.Visible == true), "the header does not show " + name);
         }
 
         /// <summary>Logs out through the top bar, confirmed, and closes the window.</summary>

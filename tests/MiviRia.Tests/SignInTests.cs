@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using MiviRia.Desktop;
 using Xunit;
 
 namespace MiviRia.Tests
@@ -20,7 +21,21 @@ namespace MiviRia.Tests
             Assert.True(Ui.Run(() => Ui.Find<Button>(form, "Zeď").Visible));
             App.SignOut(form);
             Assert.False(File.Exists(App.SessionFile));
+
+            // With "Pamatovat si mě" off, the session is not written.
+            Ui.Run(() => Ui.Find<CheckBox>(form, "Pamatovat si mě").Checked = false);
+            App.Click(form, "Přihlásit přes Bezpečnou síť");
+            App.Submit(App.SignInPage("login"), "Přihlásit", "login", "jana", "password", "<demo-password-family>");
+            App.AssertSignedIn(form, "Dcera Jana");
+            Assert.False(File.Exists(App.SessionFile));
+            App.SignOut(form);
             Ui.Run(() => form.Dispose());
+        }
+
+        [Fact]
+        public void AMisDecodedNameIsRepaired()
+        {
+            Assert.Equal("Věra Nováková", MainForm.FixMojibake("VÄ›ra NovÃ¡kovÃ¡"));
         }
 
         [Fact]
