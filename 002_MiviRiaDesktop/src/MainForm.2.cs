@@ -228,9 +228,9 @@ namespace MiviRia.Desktop
             activeTab = newTab;
             UpdateTabButtonsHighlight();
 
-            // The old view is removed before the new one is built. A key with no case below leaves
-            // the content area empty.
-            mainContent.Controls.Clear();
+            // The old view is removed and disposed before the new one is built. A key with no case
+            // below leaves the content area empty.
+            DisposeChildren(mainContent);
             switch (activeTab)
             {
                 case "wall": ShowWallView(); break;
@@ -244,7 +244,7 @@ namespace MiviRia.Desktop
 
         private void ShowLoginView(bool isRegistration)
         {
-            mainContent.Controls.Clear();
+            DisposeChildren(mainContent);
             // The login screen hides both header rows. Anything that shows them again has to set
             // Visible back.
             topHeaderPanel.Visible = false;

@@ -44,7 +44,7 @@ namespace MiviRia.Desktop
                     if (msgObj is IEnumerable enumerable)
                     {
                         chatStreamContainer.SuspendLayout();
-                        chatStreamContainer.Controls.Clear();
+                        DisposeChildren(chatStreamContainer);
 
                         // Widths below 420 are treated as 420, so the bubble math never works with
                         // a collapsed or zero-width container.

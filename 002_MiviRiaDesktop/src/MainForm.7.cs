@@ -437,7 +437,7 @@ namespace MiviRia.Desktop
             // Layout is held off while up to 42 cells are added one by one, so the grid arranges
             // itself once, at ResumeLayout, instead of after every Add.
             calDaysGrid.SuspendLayout();
-            calDaysGrid.Controls.Clear();
+            DisposeChildren(calDaysGrid);
 
             var culture = GetCultureForLang(userPreferredLang);
             lblCalMonthTitle.Text = calendarMonthDate.ToString("MMMM yyyy", culture);

@@ -347,6 +347,16 @@ namespace MiviRia.Desktop
             return s.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "").Replace("\n", "\\n");
         }
 
+        /// <summary>
+        /// Removes the container's children and disposes them, so a view that is rebuilt or
+        /// replaced frees the window handles of the controls it drops.
+        /// </summary>
+        private static void DisposeChildren(Control container)
+        {
+            // Disposing a control also removes it from its parent.
+            while (container.Controls.Count > 0) container.Controls[0].Dispose();
+        }
+
         private void OnMessagesRefreshTick(object sender, EventArgs e)
         {
             // Polls only while the chat tab shows an open conversation; false is passed on to

@@ -34,7 +34,7 @@ namespace MiviRia.Desktop
             // Layout is suspended while every child is removed and re-added, so the flow panel
             // lays out once, at ResumeLayout, instead of once per card.
             dayRemindersFlow.SuspendLayout();
-            dayRemindersFlow.Controls.Clear();
+            DisposeChildren(dayRemindersFlow);
             List<ReminderItemData> dayList = allReminders.FindAll(r => {
                 if (r.date != dateStr) return false;
                 // The value "ALL" turns off the category filter. Any other value must equal the

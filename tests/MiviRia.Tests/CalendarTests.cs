@@ -36,10 +36,12 @@ namespace MiviRia.Tests
             });
             Assert.True(Ui.WaitFor(() => !dialog.Visible && App.Shows(form, "Zavolat Janě")));
 
-            // Ticking a reminder marks it done and takes it off the upcoming list.
+            // Ticking a reminder marks it done and takes it off the upcoming list; the old card is disposed.
             Assert.True(App.Shows(form, "💊 Vitamín D s večeří"));
-            Ui.Run(() => CardButtons(form, "Vitamín D s večeří").Single(b => b.Text == "").PerformClick());
+            Button tick = CardButtons(form, "Vitamín D s večeří").Single(b => b.Text == "");
+            Ui.Run(() => tick.PerformClick());
             Assert.True(Ui.WaitFor(() => CardButtons(form, "Vitamín D s večeří").Any(b => b.Text == "✔")));
+            Assert.True(Ui.Run(() => tick.IsDisposed));
             Assert.False(App.Shows(form, "💊 Vitamín D s večeří"));
 
             // Delete, confirmed.

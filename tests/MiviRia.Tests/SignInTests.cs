@@ -65,8 +65,11 @@ namespace MiviRia.Tests
         public void RegistrationCreatesTheAccountAndSignsItIn()
         {
             var form = App.Start();
+            Button login = Ui.Run(() => Ui.Find<Button>(form, "Přihlásit přes Bezpečnou síť"));
             App.Click(form, "Nová registrace");
             App.Click(form, "Založit účet přes Bezpečnou síť");
+            // The login view that the registration replaced is disposed.
+            Assert.True(Ui.Run(() => login.IsDisposed));
             App.Submit(App.SignInPage("name"), "Založit účet", "name", "Věra Malá", "email", "vera.mala@example.org", "password", "tajne-heslo");
             App.AssertSignedIn(form, "Věra Malá");
             App.SignOut(form);

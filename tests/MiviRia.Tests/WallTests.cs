@@ -51,6 +51,11 @@ namespace MiviRia.Tests
             Assert.True(App.Shows(form, "🎬 YouTube: https://www.youtube.com/watch?v=q9Xb7bAbOvK"));
             Assert.True(App.Shows(form, "📢 DŮLEŽITÉ OZNÁMENÍ PRO VŠECHNY UŽIVATELE"));
             Assert.False(App.Shows(form, "Na zahradě mi letos krásně rozkvetly růže."));
+
+            // Another tab disposes the wall that it replaces.
+            Control wall = Ui.Run(() => Ui.Find<Label>(form, "Děkuji všem za krásná přání k narozeninám!"));
+            App.Click(form, "Kontakty");
+            Assert.True(Ui.WaitFor(() => wall.IsDisposed), "the wall was not disposed");
             App.SignOut(form);
             Ui.Run(() => form.Dispose());
         }
