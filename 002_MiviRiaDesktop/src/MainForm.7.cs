@@ -331,7 +331,8 @@ namespace MiviRia.Desktop
         private void FetchAndRenderReminders()
         {
             // The list is emptied first so a repeated fetch never duplicates entries. If the
-            // request throws partway through, any items already added are kept. The sample entries
+            // request throws partway through, any items already added are kept and the error is
+            // shown, so the user knows the list is not their whole schedule. The sample entries
             // below are used only when the list ends up empty.
             allReminders.Clear();
 
@@ -351,18 +352,15 @@ namespace MiviRia.Desktop
                         if (item is Dictionary<string, object>) {
                             var m = (Dictionary<string, object>)item;
                             ReminderItemData rem = new ReminderItemData();
-                            // Unlike the other fields, id and title are read without a null check.
-                            // A JSON null there makes ToString throw, and the empty catch below
-                            // then stops the whole load at that point.
-                            if (m.ContainsKey("id")) rem.id = m["id"].ToString();
-                            if (m.ContainsKey("title")) rem.title = m["title"].ToString();
+                            if (m.ContainsKey("id") && m["id"] != null) rem.id = m["id"].ToString();
+                            if (m.ContainsKey("title") && m["title"] != null) rem.title = m["title"].ToString();
                             if (m.ContainsKey("description") && m["description"] != null) rem.description = m["description"].ToString();
                             if (m.ContainsKey("date") && m["date"] != null) rem.date = m["date"].ToString();
                             if (m.ContainsKey("time") && m["time"] != null) rem.time = m["time"].ToString();
                             if (m.ContainsKey("category") && m["category"] != null) rem.category = m["category"].ToString();
                             // Convert.ToBoolean accepts both a JSON boolean and the strings "true"
-                            // or "false". Any other value throws and ends the loop in the same
-                            // way.
+                            // or "false". Any other value throws, ends the loop and is reported
+                            // by the catch below.
                             if (m.ContainsKey("completed") && m["completed"] != null) rem.completed = Convert.ToBoolean(m["completed"]);
                             if (m.ContainsKey("creatorName") && m["creatorName"] != null) rem.creatorName = m["creatorName"].ToString();
                             if (m.ContainsKey("targetName") && m["targetName"] != null) rem.targetName = m["targetName"].ToString();
@@ -371,7 +369,9 @@ namespace MiviRia.Desktop
                         }
                     }
                 }
-            } catch {}
+            } catch (Exception ex) {
+                MessageBox.Show(Translate("remindersLoadError", "Upomínky se nepodařilo načíst ze serveru, zobrazený seznam nemusí odpovídat vašemu kalendáři: ") + ex.Message, Translate("errorTitle", "Chyba"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            }
 
             // Fallback mock reminders to fully show full capabilities even if offline
             if (allReminders.Count == 0) {

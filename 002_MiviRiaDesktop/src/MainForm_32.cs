@@ -51,7 +51,7 @@ namespace MiviRia.Desktop
                 var lblIcon = new Label() { Text = "📅", Font = new Font("Segoe UI", 22f), Location = new Point(0, 14), Dock = DockStyle.Top, Height = 36, TextAlign = ContentAlignment.MiddleCenter };
                 var lblEmpty = new Label() { Text = Translate("noRemindersForDayTitle", "Na tento den není zapsána žádná upomínka."), Font = new Font("Segoe UI", 11f, FontStyle.Bold), ForeColor = Color.FromArgb(51, 65, 85), Dock = DockStyle.Top, Height = 24, TextAlign = ContentAlignment.MiddleCenter };
                 var lblSub = new Label() { Text = Translate("noRemindersForDaySub", "Můžete přidat nový lék, návštěvu lékaře nebo vzkaz."), Font = new Font("Segoe UI", 9f), ForeColor = Color.FromArgb(100, 116, 139), Dock = DockStyle.Top, Height = 20, TextAlign = ContentAlignment.MiddleCenter };
-                var btnEmptyAdd = new Button() { Text = "+ " + Translate("addReminderForDayBtn", "Přidat upomínku na tento den"), UseMnemonic = false, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), BackColor = Color.FromArgb(79, 70, 229), ForeColor = Color.White, FlatStyle = FlatStyle.Flat, Size = new Size(260, 36), Cursor = Cursors.Hand };
+                var btnEmptyAdd = new Button() { Text = "+ " + Translate("addReminderForDayBtn", "Přidat upomínku na tento den"), UseMnemonic = false, Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), BackColor = Color.FromArgb(79, 70, 229), ForeColor = Color.White, FlatStyle = FlatStyle.Flat, Size = new Size(260, 36), Location = new Point((empty.ClientSize.Width - 260) / 2, 100), Cursor = Cursors.Hand };
                 btnEmptyAdd.FlatAppearance.BorderSize = 0;
                 btnEmptyAdd.Click += (sender, args) => { OpenAddReminderDialog(dateStr); };
                 // Docked-Top controls stack in reverse order of adding. The icon is added last, so
@@ -61,9 +61,9 @@ namespace MiviRia.Desktop
                 empty.Controls.Add(lblSub);
                 empty.Controls.Add(lblEmpty);
                 empty.Controls.Add(lblIcon);
-                // The button is re-centred whenever the panel is resized, and it sits at y = 100,
-                // below the docked labels. For example, a client width of 418 gives x = (418 -
-                // 260) / 2 = 79.
+                // The button is centred when it is made and again whenever the panel is resized,
+                // and it sits at y = 100, below the docked labels. For example, a client width of
+                // 418 gives x = (418 - 260) / 2 = 79.
                 empty.Resize += (sender, args) => {
                     btnEmptyAdd.Location = new Point((empty.ClientSize.Width - 260) / 2, 100);
                 };

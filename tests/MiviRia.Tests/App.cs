@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -53,6 +55,30 @@ namespace MiviRia.Tests
                 form.Show();
                 return form;
             });
+        }
+
+        /// <summary>Sets a field of an item in one of the stand-in's lists, for data that the client cannot send.</summary>
+        public static void SetSeeded(string list, int index, string field, object value)
+        {
+            object data = typeof(StubServer).GetField("Data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            object item = ((IList)data.GetType().GetField(list).GetValue(data))[index];
+            item.GetType().GetField(field).SetValue(item, value);
+        }
+
+        /// <summary>
+        /// Whether the controls, one parent's, stand top to bottom without overlapping, inside the
+        /// parent, and each label is tall enough for its text wrapped to its width.
+        /// </summary>
+        public static bool Stacked(params Control[] controls)
+        {
+            controls = controls.OrderBy(c => c.Top).ToArray();
+            for (int i = 0; i < controls.Length; i++)
+            {
+                Control c = controls[i];
+                if (c is Label && c.Height < c.GetPreferredSize(new Size(c.Width, 0)).Height) return false;
+                if (c.Right > c.Parent.ClientSize.Width || c.Bottom > c.Parent.ClientSize.Height || (i > 0 && controls[i - 1].Bottom > c.Top)) return false;
+            }
+            return true;
         }
 
         /// <summary>Stops the stand-in, as when the server cannot be reached; the next Start begins a fresh one.</summary>

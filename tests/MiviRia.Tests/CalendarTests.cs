@@ -64,12 +64,38 @@ namespace MiviRia.Tests
             // Next and previous change the month.
             Label month = Ui.Run(() => Ui.Find<Button>(form, "◀").Parent.Controls.OfType<Label>().Single());
             string thisMonth = Ui.Run(() => month.Text);
+            Label firstDay = Ui.Run(() => Ui.All(form).OfType<Label>().First(l => l.Text == "1"));
             Ui.Run(() => Ui.Find<Button>(form, "▶").PerformClick());
             Assert.NotEqual(thisMonth, Ui.Run(() => month.Text));
+            Assert.True(Ui.Run(() => firstDay.IsDisposed), "the old month's cells were not disposed");
             Assert.EndsWith(DateTime.Today.AddMonths(1).Year.ToString(), Ui.Run(() => month.Text));
             Ui.Run(() => Ui.Find<Button>(form, "◀").PerformClick());
             Assert.Equal(thisMonth, Ui.Run(() => month.Text));
+
+            // Today has no doctor's visit: the empty day offers its add button centred under the texts.
+            Ui.Run(() => Ui.Find<Button>(form, "Lékař").PerformClick());
+            Assert.True(Ui.Run(() =>
+            {
+                Button add = Ui.Find<Button>(form, "Přidat upomínku na tento den");
+                return add.Top == 100 && add.Left == (add.Parent.ClientSize.Width - add.Width) / 2;
+            }), "the add button is not under the texts");
             App.SignOut(form);
+            Ui.Run(() => form.Dispose());
+        }
+
+        [Fact]
+        public void AReminderWithoutATitleStillLoadsAndAnUnreachableServerIsReported()
+        {
+            var form = App.SignIn("babicka", "<demo-password-senior>", "Babička Marie Nováková");
+            App.SetSeeded("reminders", 0, "title", null);
+            App.Click(form, "Kalendář");
+            Assert.True(Ui.WaitFor(() => App.Shows(form, "Vitamín D s večeří")), "the reminders after the one without a title are missing");
+
+            App.StopServer();
+            lock (Ui.MessageBoxTexts) Ui.MessageBoxTexts.Clear();
+            App.Click(form, "Zeď");
+            App.Click(form, "Kalendář");
+            Assert.True(Ui.WaitFor(() => Ui.MessageBoxTexts.Any(t => t.StartsWith("Upomínky se nepodařilo načíst ze serveru"))), "the calendar does not say that it could not load");
             Ui.Run(() => form.Dispose());
         }
     }
