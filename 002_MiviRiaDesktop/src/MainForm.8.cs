@@ -531,16 +531,14 @@ namespace MiviRia.Desktop
             if (string.IsNullOrEmpty(src)) return;
             // Inline data URIs are decoded straight from the base64 after the first comma and are
             // never cached or downloaded. Any decode error is swallowed and the box keeps its
-            // previous image.
+            // previous image. The stream stays open, as the image reads from it for its lifetime.
             if (src.StartsWith("data:image/"))
             {
                 try {
                     int comma = src.IndexOf(',');
                     if (comma > 0) {
                         byte[] bytes = Convert.FromBase64String(src.Substring(comma + 1));
-                        using (MemoryStream ms = new MemoryStream(bytes)) {
-                            box.Image = Image.FromStream(ms);
-                        }
+                        box.Image = Image.FromStream(new MemoryStream(bytes));
                     }
                 } catch { }
                 return;
@@ -562,15 +560,15 @@ namespace MiviRia.Desktop
                     using (WebClient wc = new WebClient()) {
                         byte[] bytes = wc.DownloadData(src);
                         File.WriteAllBytes(localPic, bytes);
-                        using (MemoryStream ms = new MemoryStream(bytes)) {
-                            Image img = Image.FromStream(ms);
-                            // PictureBox must be updated on the UI thread, so the assignment is
-                            // marshalled with BeginInvoke. Any failure in the download, write or
-                            // decode is swallowed and leaves the box empty.
-                            this.BeginInvoke(new MethodInvoker(delegate () {
-                                box.Image = img;
-                            }));
-                        }
+                        // The stream is left open because the image reads from it for its
+                        // lifetime.
+                        Image img = Image.FromStream(new MemoryStream(bytes));
+                        // PictureBox must be updated on the UI thread, so the assignment is
+                        // marshalled with BeginInvoke. Any failure in the download, write or
+                        // decode is swallowed and leaves the box empty.
+                        this.BeginInvoke(new MethodInvoker(delegate () {
+                            box.Image = img;
+                        }));
                     }
                 } catch { }
             });
