@@ -61,11 +61,11 @@ namespace MiviRia.Desktop
         {
             List<string> list = new List<string>();
             
-            // A string is itself IEnumerable, so a bare string in images would be split into one
-            // entry per character.
+            // A string is itself IEnumerable, so a bare string in images (the older form, one URL)
+            // is taken whole as a single entry rather than one entry per character.
             if (this.images != null && this.images is System.Collections.IEnumerable)
             {
-                var enumerable = this.images as System.Collections.IEnumerable;
+                var enumerable = this.images is string ? new[] { this.images } : this.images as System.Collections.IEnumerable;
                 foreach (var item in enumerable)
                 {
                     if (item != null)

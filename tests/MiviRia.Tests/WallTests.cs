@@ -167,6 +167,12 @@ namespace MiviRia.Tests
         }
 
         [Fact]
+        public void ASinglePictureAddressInImagesIsOnePicture()
+        {
+            Assert.Equal(new[] { "https://www.example.org/zahrada.jpg" }, new PostItemData { images = "https://www.example.org/zahrada.jpg", imageUrl = "https://www.example.org/jine.jpg" }.GetImagesList());
+        }
+
+        [Fact]
         public void OfflineTheWallShowsTheCachedFeed()
         {
             var form = SignInBabicka();
