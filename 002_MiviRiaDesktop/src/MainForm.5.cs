@@ -69,11 +69,12 @@ namespace MiviRia.Desktop
 
             yPos += 32;
 
-            // A zero height in MaximumSize leaves height unbounded while width wraps text.
-            // PreferredHeight below then gives the wrapped height.
-            Label lblText = new Label { Text = post.content, Font = new Font("Segoe UI", 11.5f * currentFontScale), ForeColor = highContrast ? Color.White : Color.FromArgb(30, 41, 59), Location = new Point(14, yPos), Size = new Size(width - 28, 0), AutoSize = true, MaximumSize = new Size(width - 28, 0) };
+            // A zero height in MaximumSize leaves height unbounded while width wraps text. The
+            // label is as tall as its text wrapped to that width.
+            Label lblText = new Label { Text = post.content, Font = new Font("Segoe UI", 11.5f * currentFontScale), ForeColor = highContrast ? Color.White : Color.FromArgb(30, 41, 59), Location = new Point(14, yPos), Size = new Size(width - 28, 0), MaximumSize = new Size(width - 28, 0) };
+            lblText.Height = lblText.GetPreferredSize(new Size(width - 28, 0)).Height;
             card.Controls.Add(lblText);
-            yPos += lblText.PreferredHeight + 6;
+            yPos += lblText.Height + 6;
 
             if (postTranslations.ContainsKey(post.id))
             {
@@ -94,13 +95,16 @@ namespace MiviRia.Desktop
                     Dock = DockStyle.Top,
                     Height = 18
                 };
-                Label lblTransContent = new Label { Text = translatedText, Font = new Font("Segoe UI", 11f * currentFontScale, FontStyle.Italic), ForeColor = Color.FromArgb(6, 78, 59), Dock = DockStyle.Top, AutoSize = true };
+                Label lblTransContent = new Label { Text = translatedText, Font = new Font("Segoe UI", 11f * currentFontScale, FontStyle.Italic), ForeColor = Color.FromArgb(6, 78, 59), Dock = DockStyle.Top };
+                // The content is as tall as its text wrapped inside the 10 px padding and 1 px
+                // border on each side.
+                lblTransContent.Height = lblTransContent.GetPreferredSize(new Size(width - 50, 0)).Height;
                 transPanel.Controls.Add(lblTransContent);
                 // Top-docked controls stack in reverse add order, so adding the header last puts
                 // it above the content.
                 transPanel.Controls.Add(lblTransHeader);
-                // 30 px covers the 18 px header plus padding.
-                transPanel.Height = lblTransContent.PreferredHeight + 30;
+                // 40 px covers the 18 px header plus padding (2 x 10) and border (2 x 1).
+                transPanel.Height = lblTransContent.Height + 40;
                 card.Controls.Add(transPanel);
                 yPos += transPanel.Height + 8;
             }

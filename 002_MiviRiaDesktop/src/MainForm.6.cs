@@ -59,12 +59,15 @@ namespace MiviRia.Desktop
                                 count++;
                                 // A message without an id gets a key from its position, such as
                                 // msg_3. A translation stored under that key follows whichever
-                                // message sits at that position on the next load.
-                                string msgId = msgDict.ContainsKey("id") ? msgDict["id"].ToString() : $"msg_{count}";
-                                string senderEmail = msgDict.ContainsKey("senderEmail") ? msgDict["senderEmail"].ToString() : "";
-                                string senderName = msgDict.ContainsKey("senderName") ? msgDict["senderName"].ToString() : "";
-                                string content = msgDict.ContainsKey("content") ? msgDict["content"].ToString() : "";
-                                long timeVal = msgDict.ContainsKey("timestamp") ? Convert.ToInt64(msgDict["timestamp"]) : 0;
+                                // message sits at that position on the next load. A null field
+                                // reads as empty and a timestamp that is not a number as 0, so one
+                                // bad message cannot stop the rebuild halfway.
+                                string msgId = msgDict.ContainsKey("id") && msgDict["id"] != null ? msgDict["id"].ToString() : $"msg_{count}";
+                                string senderEmail = msgDict.ContainsKey("senderEmail") ? Convert.ToString(msgDict["senderEmail"]) : "";
+                                string senderName = msgDict.ContainsKey("senderName") ? Convert.ToString(msgDict["senderName"]) : "";
+                                string content = msgDict.ContainsKey("content") ? Convert.ToString(msgDict["content"]) : "";
+                                long timeVal = 0;
+                                try { if (msgDict.ContainsKey("timestamp")) timeVal = Convert.ToInt64(msgDict["timestamp"]); } catch (FormatException) { }
 
                                 bool isMe = string.Equals(senderEmail, currentUser.email, StringComparison.OrdinalIgnoreCase);
 
@@ -105,14 +108,15 @@ namespace MiviRia.Desktop
                                     ForeColor = isMe ? Color.White : Color.FromArgb(30, 41, 59),
                                     Location = new Point(14, innerHeight),
                                     Size = new Size(innerTextWidth, 0),
-                                    MaximumSize = new Size(innerTextWidth, 0),
-                                    AutoSize = true
+                                    MaximumSize = new Size(innerTextWidth, 0)
                                 };
+                                // The label is as tall as its text wrapped to the bubble's width.
+                                lblContent.Height = lblContent.GetPreferredSize(new Size(innerTextWidth, 0)).Height;
                                 bubble.Controls.Add(lblContent);
                                 // The 26 px floor keeps an empty or very short message from
                                 // collapsing the row. The extra 8 px separates the text from the
                                 // translation panel or button.
-                                innerHeight += Math.Max(26, lblContent.PreferredHeight) + 8;
+                                innerHeight += Math.Max(26, lblContent.Height) + 8;
 
                                 // Inline Translation display (Beautiful highlighted section)
                                 if (messageTranslations.ContainsKey(msgId))
@@ -142,17 +146,19 @@ namespace MiviRia.Desktop
                                         Text = translatedText,
                                         Font = new Font("Segoe UI", 11f * currentFontScale, FontStyle.Italic),
                                         ForeColor = isMe ? Color.White : Color.FromArgb(6, 78, 59),
-                                        Dock = DockStyle.Top,
-                                        AutoSize = true
+                                        Dock = DockStyle.Top
                                     };
+                                    // The body is as tall as its text wrapped inside the panel's
+                                    // 8 px padding and 1 px border on each side.
+                                    lblTransBody.Height = lblTransBody.GetPreferredSize(new Size(innerTextWidth - 18, 0)).Height;
 
                                     // Both labels dock to Top. The control added last is docked
                                     // first, so the title added after the body ends up above it.
                                     transPanel.Controls.Add(lblTransBody);
                                     transPanel.Controls.Add(lblTransTitle);
-                                    // The 28 px covers the 16 px title row plus the panel's
-                                    // padding and border around the body text.
-                                    transPanel.Height = lblTransBody.PreferredHeight + 28;
+                                    // The 34 px covers the 16 px title row plus the panel's
+                                    // padding (2 x 8) and border (2 x 1) around the body text.
+                                    transPanel.Height = lblTransBody.Height + 34;
                                     
                                     bubble.Controls.Add(transPanel);
                                     innerHeight += transPanel.Height + 8;

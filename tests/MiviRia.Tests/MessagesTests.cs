@@ -23,6 +23,8 @@ namespace MiviRia.Tests
         public void ThreadOfAFriendLoadsAndMessagesAreSentByButtonAndByEnter()
         {
             var form = App.SignIn("babicka", "<demo-password-senior>", "Babička Marie Nováková");
+            // Petr's message has lost its sender's name: the thread still shows whole.
+            App.SetSeeded("messages", 3, "senderName", null);
             App.Click(form, "Zprávy");
             ListBox list = Conversations(form);
             Assert.Equal(new[] { "Dcera Jana (Dcera)", "Syn Petr (Syn)", "MUDr. Jan Novák (Lékař)", "Soused pan Dvořák (Soused)" }, Ui.Run(() => list.Items.Cast<string>().ToArray()));
@@ -50,6 +52,17 @@ namespace MiviRia.Tests
             Assert.True(Ui.WaitFor(() => App.Shows(form, "🌐 PŘELOŽENO DO CS:")));
             Ui.Run(() => Ui.Find<Button>(form, "Skrýt překlad").PerformClick());
             Assert.True(Ui.WaitFor(() => !App.Shows(form, "🌐 PŘELOŽENO DO CS:")));
+
+            // A long message wraps: neither it nor its translation is cut off or overlapped, and
+            // the bubbles that a rebuild drops are disposed.
+            const string longText = "Petře, v sobotu ráno mě Jana odveze na polikliniku, potom se zastavíme v lékárně pro léky na tlak a odpoledne bych ráda upekla bábovku, kdybys přijel s dětmi na kávu.";
+            Ui.Run(() => { box.Text = longText; Ui.Find<Button>(form, "Odeslat").PerformClick(); });
+            Control bubble = Ui.Run(() => Ui.All(form).OfType<Label>().Single(l => l.Text == longText).Parent);
+            Ui.Run(() => Ui.Find<Button>(bubble, "Přeložit").PerformClick());
+            Assert.True(Ui.WaitFor(() => bubble.IsDisposed && App.Shows(form, "[CS] " + longText)));
+            bubble = Ui.Run(() => Ui.All(form).OfType<Label>().Single(l => l.Text == longText).Parent);
+            Assert.True(Ui.Run(() => App.Stacked(bubble.Controls.Cast<Control>().ToArray())), "the bubble's parts overlap or are cut off");
+            Assert.True(Ui.Run(() => App.Stacked(bubble.Controls.OfType<Panel>().Single().Controls.Cast<Control>().ToArray())), "the translation is cut off");
             App.SignOut(form);
             Ui.Run(() => form.Dispose());
         }

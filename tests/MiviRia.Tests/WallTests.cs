@@ -151,6 +151,18 @@ namespace MiviRia.Tests
             Ui.Run(() => CardButton(form, text, "Skrýt překlad").PerformClick());
             Assert.True(Ui.WaitFor(() => !App.Shows(form, "[CS] " + text)), "the translation was not hidden");
 
+            // A long post and its translation wrap whole, one under the other, above the button.
+            const string longText = "Milá rodino, v sobotu odpoledne jsem byla s paní sousedkou na procházce v parku u rybníka, krmily jsme kachny, povídaly si o zahradě a cestou domů jsme se zastavily v cukrárně na kávu a větrník, který tam pečou podle starého receptu.";
+            Post(form, longText);
+            Ui.Run(() => CardButton(form, longText, "Přeložit příspěvek").PerformClick());
+            Assert.True(Ui.WaitFor(() => App.Shows(form, "[CS] " + longText)), "no translation under the long post");
+            Assert.True(Ui.Run(() =>
+            {
+                Label content = Ui.All(form).OfType<Label>().First(l => l.Text == longText);
+                Panel translation = content.Parent.Controls.OfType<Panel>().Single(p => Ui.Find<Label>(p, "[CS] ") != null);
+                return App.Stacked(content, translation, Ui.Find<Button>(content.Parent, "Skrýt překlad")) && App.Stacked(translation.Controls.Cast<Control>().ToArray());
+            }), "the long post or its translation is cut off or overlapped");
+
             PictureBox first = Ui.Run(() => Ui.All(CardButton(form, text, "Přeložit").Parent).OfType<PictureBox>().First());
             Ui.Start(() => typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(first, new object[] { EventArgs.Empty }));
             Form viewer = App.Dialog("MiviRia - Prohlížeč fotografií");
