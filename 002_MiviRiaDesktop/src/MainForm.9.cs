@@ -348,13 +348,25 @@ namespace MiviRia.Desktop
         }
 
         /// <summary>
-        /// Removes the container's children and disposes them, so a view that is rebuilt or
-        /// replaced frees the window handles of the controls it drops.
+        /// Removes the container's children and disposes them and the fonts they set, so a view
+        /// that is rebuilt or replaced frees the window handles and fonts of the controls it drops.
         /// </summary>
         private static void DisposeChildren(Control container)
         {
+            // An inherited font is the parent's own object, which may still be in use, so only a
+            // font that a control set for itself goes with it.
+            List<Font> fonts = new List<Font>();
+            Stack<Control> pending = new Stack<Control>();
+            foreach (Control child in container.Controls) pending.Push(child);
+            while (pending.Count > 0)
+            {
+                Control c = pending.Pop();
+                if (c.Font != c.Parent.Font) fonts.Add(c.Font);
+                foreach (Control child in c.Controls) pending.Push(child);
+            }
             // Disposing a control also removes it from its parent.
             while (container.Controls.Count > 0) container.Controls[0].Dispose();
+            foreach (Font font in fonts) font.Dispose();
         }
 
         private void OnMessagesRefreshTick(object sender, EventArgs e)
