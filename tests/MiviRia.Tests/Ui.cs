@@ -37,6 +37,13 @@ namespace MiviRia.Tests
             thread.Start();
             ready.WaitOne();
             marshal = c;
+            // The loop ends before the test domain unloads; a thread left waiting on X11 can hold
+            // the unload, and with it the whole run, for good.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) =>
+            {
+                marshal.BeginInvoke(new Action(Application.ExitThread));
+                thread.Join(5000);
+            };
         }
 
         private static void AnswerMessageBoxes()
