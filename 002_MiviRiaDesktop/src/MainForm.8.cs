@@ -554,18 +554,19 @@ namespace MiviRia.Desktop
                 try { box.Image = Image.FromFile(localPic); return; } catch { }
             }
             // Downloading runs on a pool thread so the UI does not block. The file is written
-            // before display, so later calls find it in the cache.
+            // before display, so later calls find it in the cache; a write that collides with
+            // another box's download of the same address is skipped, and the picture still shows.
             ThreadPool.QueueUserWorkItem(delegate (object state) {
                 try {
                     using (WebClient wc = new WebClient()) {
                         byte[] bytes = wc.DownloadData(src);
-                        File.WriteAllBytes(localPic, bytes);
+                        try { File.WriteAllBytes(localPic, bytes); } catch (IOException) { }
                         // The stream is left open because the image reads from it for its
                         // lifetime.
                         Image img = Image.FromStream(new MemoryStream(bytes));
                         // PictureBox must be updated on the UI thread, so the assignment is
-                        // marshalled with BeginInvoke. Any failure in the download, write or
-                        // decode is swallowed and leaves the box empty.
+                        // marshalled with BeginInvoke. Any failure in the download or decode
+                        // is swallowed and leaves the box empty.
                         this.BeginInvoke(new MethodInvoker(delegate () {
                             box.Image = img;
                         }));
