@@ -446,7 +446,7 @@ namespace MiviRia.Desktop
                 // shows its first 80. A null content shows nothing after the author name.
                 Label lblContext = new Label() { Text = (post.authorName ?? "Uživatel") + ": " + (post.content != null && post.content.Length > 80 ? post.content.Substring(0, 80) + "..." : post.content), Font = new Font("Segoe UI", 9.5f, FontStyle.Italic), ForeColor = Color.FromArgb(100, 116, 139), Location = new Point(24, 16), Size = new Size(455, 36) };
 
-                Label lblCat = new Label() { Text = Translate("supportCategoryLabel", "Důvod nahlášení:"), Font = new Font("Segoe UI", 10.5f, FontStyle.Bold), ForeColor = highContrast ? Color.White : Color.FromArgb(30, 41, 59), Location = new Point(24, 60), AutoSize = true };
+                Label lblCat = new Label() { Text = Translate("reportReasonLabel", "Důvod nahlášení:"), Font = new Font("Segoe UI", 10.5f, FontStyle.Bold), ForeColor = highContrast ? Color.White : Color.FromArgb(30, 41, 59), Location = new Point(24, 60), AutoSize = true };
                 ComboBox cmbCat = new ComboBox() { DropDownStyle = ComboBoxStyle.DropDownList, Font = new Font("Segoe UI", 11f), Location = new Point(24, 88), Size = new Size(455, 32) };
                 // Offers only the abuse categories; bug and problem types belong to the general
                 // support dialog.
@@ -458,7 +458,7 @@ namespace MiviRia.Desktop
                 cmbCat.ValueMember = "Key";
                 cmbCat.SelectedIndex = 0;
 
-                Label lblDesc = new Label() { Text = Translate("supportDescLabel", "Doplňující informace (volitelné):"), Font = new Font("Segoe UI", 10.5f, FontStyle.Bold), ForeColor = highContrast ? Color.White : Color.FromArgb(30, 41, 59), Location = new Point(24, 136), AutoSize = true };
+                Label lblDesc = new Label() { Text = Translate("reportDescLabel", "Doplňující informace (volitelné):"), Font = new Font("Segoe UI", 10.5f, FontStyle.Bold), ForeColor = highContrast ? Color.White : Color.FromArgb(30, 41, 59), Location = new Point(24, 136), AutoSize = true };
                 TextBox txtDesc = new TextBox() { Multiline = true, ScrollBars = ScrollBars.Vertical, Font = new Font("Segoe UI", 11f), Location = new Point(24, 164), Size = new Size(455, 120) };
 
                 Button btnSubmit = new Button() { Text = "🚩 " + Translate("reportPostBtn", "Nahlásit"), UseMnemonic = false, Font = new Font("Segoe UI", 11f, FontStyle.Bold), BackColor = Color.FromArgb(217, 119, 6), ForeColor = Color.White, FlatStyle = FlatStyle.Flat, Location = new Point(240, 310), Size = new Size(239, 42), Cursor = Cursors.Hand };
