@@ -195,6 +195,7 @@ namespace MiviRia.Desktop
                         btnAddPhotos.Text = "📷 " + Translate("selectedPhotos", "Vybrané fotografie") + " (" + selectedImagesBase64.Count + ")";
                     }
                 }
+                ofd.Dispose();
             };
 
             btnClearPhotos = new Button()

@@ -301,9 +301,9 @@ namespace MiviRia.Desktop
 
         private void ShowContactsView()
         {
-            // Replacing the whole view discards the previous one, so calling this again rebuilds
+            // Replacing the whole view disposes the previous one, so calling this again rebuilds
             // the cards from a fresh fetch.
-            mainContent.Controls.Clear();
+            DisposeChildren(mainContent);
 
             Panel contactsWrapper = new Panel { Dock = DockStyle.Fill, AutoScroll = true, Padding = new Padding(30, 20, 30, 40) };
             

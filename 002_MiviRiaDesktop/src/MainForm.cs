@@ -534,7 +534,7 @@ namespace MiviRia.Desktop
             if (currentUser == null) {
                 ShowLoginView(false);
             } else {
-                mainContent.Controls.Clear();
+                DisposeChildren(mainContent);
                 switch (activeTab) {
                     case "wall": ShowWallView(); break;
                     case "messages": ShowMessagesView(); break;

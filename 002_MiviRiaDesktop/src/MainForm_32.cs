@@ -158,7 +158,7 @@ namespace MiviRia.Desktop
         {
             if (upcomingRemindersFlow == null) return;
             upcomingRemindersFlow.SuspendLayout();
-            upcomingRemindersFlow.Controls.Clear();
+            DisposeChildren(upcomingRemindersFlow);
             // Completed reminders are left out whatever their date, while past-dated open ones
             // stay in.
             List<ReminderItemData> upcoming = allReminders.FindAll(r => {
@@ -302,6 +302,8 @@ namespace MiviRia.Desktop
             // Locations, so the order of adding has no effect on layout.
             dlg.Controls.Add(btnC); dlg.Controls.Add(btnSave); dlg.Controls.Add(txtDesc); dlg.Controls.Add(l5); dlg.Controls.Add(txtTime); dlg.Controls.Add(txtD); dlg.Controls.Add(l4); dlg.Controls.Add(l3); dlg.Controls.Add(cmbTarget); dlg.Controls.Add(lTarget); dlg.Controls.Add(cmbC); dlg.Controls.Add(l2); dlg.Controls.Add(txtT); dlg.Controls.Add(l1);
             dlg.ShowDialog(this);
+            DisposeChildren(dlg);
+            dlg.Dispose();
         }
 
         /// <summary>
