@@ -151,8 +151,8 @@ namespace MiviRia.Desktop
                     {
                         try
                         {
-                            // The source image is disposed at the end of this block, but the
-                            // resized one is not; it is used only for encoding here.
+                            // The source image is disposed at the end of this block, and a
+                            // resized copy as soon as it is encoded.
                             using (Image img = Image.FromFile(file))
                             {
                                 // Caps each picture at 1024 (per ResizeImageIfNeeded) before
@@ -168,6 +168,7 @@ namespace MiviRia.Desktop
                                     string b64 = "data:image/jpeg;base64," + Convert.ToBase64String(ms.ToArray());
                                     selectedImagesBase64.Add(b64);
                                 }
+                                if (resized != img) resized.Dispose();
                             }
 
                             // The thumbnail loads from the file path again instead of reusing the
@@ -182,17 +183,25 @@ namespace MiviRia.Desktop
                             };
                             galleryPreviewPanel.Controls.Add(pb);
                         }
-                        catch {}
+                        catch
+                        {
+                            MessageBox.Show(Translate("photoLoadError", "Fotografii nelze načíst: ") + Path.GetFileName(file), Translate("errorTitle", "Chyba"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        }
                     }
 
-                    // If every chosen file failed, the earlier selection has already been cleared
-                    // but the strip, the clear button and the button caption are left as they
-                    // were.
+                    // If every chosen file failed, the earlier selection has already been cleared,
+                    // so the strip, the clear button and the button caption are reset with it.
                     if (selectedImagesBase64.Count > 0)
                     {
                         galleryPreviewPanel.Visible = true;
                         btnClearPhotos.Visible = true;
                         btnAddPhotos.Text = "📷 " + Translate("selectedPhotos", "Vybrané fotografie") + " (" + selectedImagesBase64.Count + ")";
+                    }
+                    else
+                    {
+                        galleryPreviewPanel.Visible = false;
+                        btnClearPhotos.Visible = false;
+                        btnAddPhotos.Text = "📷 " + Translate("addPhotosBtn", "Přidat fotky (Vytvoří galerii)");
                     }
                 }
                 ofd.Dispose();
