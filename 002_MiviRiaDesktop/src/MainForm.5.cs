@@ -48,9 +48,10 @@ namespace MiviRia.Desktop
                     btnDel.Click += (s, e) => {
                         if (MessageBox.Show(Translate("deletePostConfirm", "Opravdu smazat tento vzkaz a galerii?"), Translate("delete", "Smazat"), MessageBoxButtons.YesNo) == DialogResult.Yes)
                         {
-                            // Errors from the delete call are swallowed, and the feed is refreshed
-                            // only if the call returns.
-                            try { DeleteApi("/api/posts?id=" + Uri.EscapeDataString(post.id)); RefreshFeedData(true); } catch { }
+                            // An error from the delete call is shown to the user, and the feed is
+                            // refreshed only if the call returns.
+                            try { DeleteApi("/api/posts?id=" + Uri.EscapeDataString(post.id)); RefreshFeedData(true); }
+                            catch (Exception ex) { MessageBox.Show(Translate("deleteError", "Chyba při mazání: ") + ex.Message, Translate("errorTitle", "Chyba"), MessageBoxButtons.OK, MessageBoxIcon.Warning); }
                         }
                     };
                     card.Controls.Add(btnDel);

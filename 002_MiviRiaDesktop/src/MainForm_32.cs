@@ -79,11 +79,15 @@ namespace MiviRia.Desktop
                     Button btnCheck = new Button() { Text = item.completed ? "✔" : "", Font = new Font("Segoe UI", 14f, FontStyle.Bold), BackColor = item.completed ? Color.FromArgb(16, 185, 129) : Color.White, ForeColor = Color.White, FlatStyle = FlatStyle.Flat, Size = new Size(34, 34), Location = new Point(12, 12), Cursor = Cursors.Hand };
                     btnCheck.FlatAppearance.BorderColor = item.completed ? Color.FromArgb(16, 185, 129) : Color.FromArgb(203, 213, 225);
                     btnCheck.Click += (sender, args) => {
-                        // The local flag is flipped first, so the view updates even if the server
-                        // call throws. The call's failure is swallowed, and the local state is
-                        // then not rolled back.
+                        // The local flag is flipped first; if the server call throws, it is
+                        // flipped back and the user is told, so the view keeps the stored state.
                         item.completed = !item.completed;
-                        try { PostApiJson("/api/reminders", String.Format("{{\"id\":\"{0}\",\"toggle\":true}}", item.id)); } catch { }
+                        try { PostApiJson("/api/reminders", String.Format("{{\"id\":\"{0}\",\"toggle\":true}}", item.id)); }
+                        catch (Exception ex)
+                        {
+                            item.completed = !item.completed;
+                            MessageBox.Show(Translate("reminderSaveError", "Chyba při ukládání: ") + ex.Message, Translate("errorTitle", "Chyba"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                        }
                         // Both lists are redrawn because the completed flag decides both how this
                         // card looks and whether the reminder appears in the upcoming list.
                         RenderDayReminders();
@@ -134,9 +138,10 @@ namespace MiviRia.Desktop
                         if (res == DialogResult.Yes)
                         {
                             // After a delete, the full list is fetched again instead of removing
-                            // the card locally, so both views reflect the server. Errors are
-                            // swallowed, and the card stays on screen.
-                            try { DeleteApi(String.Format("/api/reminders?id={0}", Uri.EscapeDataString(item.id))); FetchAndRenderReminders(); } catch { }
+                            // the card locally, so both views reflect the server. On an error the
+                            // user is told, and the card stays on screen.
+                            try { DeleteApi(String.Format("/api/reminders?id={0}", Uri.EscapeDataString(item.id))); FetchAndRenderReminders(); }
+                            catch (Exception ex) { MessageBox.Show(Translate("deleteError", "Chyba při mazání: ") + ex.Message, Translate("errorTitle", "Chyba"), MessageBoxButtons.OK, MessageBoxIcon.Warning); }
                         }
                     };
                     card.Controls.Add(btnDel);
