@@ -665,10 +665,10 @@ namespace MiviRia.Desktop
         private void RenderWall(List<PostItemData>? posts)
         {
             if (feedCenterContainer == null) return;
-            // Layout is suspended while the controls are rebuilt, so the feed is laid out once at
-            // the end.
+            // Layout is suspended while the old controls are disposed and new ones built, so the
+            // feed is laid out once at the end.
             feedCenterContainer.SuspendLayout();
-            feedCenterContainer.Controls.Clear();
+            DisposeChildren(feedCenterContainer);
 
             int yPos = 0;
             int pw = feedCenterContainer.Width;

@@ -14,7 +14,7 @@ namespace MiviRia.Desktop
     {
         private void ShowRemindersView()
         {
-            mainContent.Controls.Clear();
+            DisposeChildren(mainContent);
 
             Panel scrollPanel = new Panel { Dock = DockStyle.Fill, AutoScroll = true, BackColor = Color.FromArgb(248, 250, 252), Padding = new Padding(24, 16, 24, 30) };
 

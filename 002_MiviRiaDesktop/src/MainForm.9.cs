@@ -185,9 +185,14 @@ namespace MiviRia.Desktop
             viewerForm.Controls.Add(pb);
             viewerForm.Controls.Add(bottomPanel);
 
-            // Loads the initial photo before ShowDialog blocks until the viewer is closed.
+            // Loads the initial photo before ShowDialog blocks until the viewer is closed. A closed
+            // modal form is not disposed by itself, so the form, its controls, their fonts and the
+            // photo shown last are freed here.
             update();
             viewerForm.ShowDialog(this);
+            DisposeChildren(viewerForm);
+            viewerForm.Dispose();
+            if (pb.Image != null) pb.Image.Dispose();
         }
 
         // Formátuje epoch-ms časovou známku do lidsky čitelné podoby.
