@@ -47,10 +47,11 @@ namespace MiviRia.Desktop
                 Padding = new Padding(0, 10, 0, 30)
             };
 
-            // Card width is the scroll panel's width minus 80, clamped to 520..680. For example,
-            // 700 gives 620, 500 gives 520 and 900 gives 680. Every field below is sized cardWidth
-            // - 44 so it fits inside the card.
-            int cardWidth = Math.Min(680, Math.Max(520, scroll.ClientSize.Width - 80));
+            // Card width is the content area's width minus 80, clamped to 520..680; the scroll
+            // panel fills that area only once it is added, so its own width is not used. For
+            // example, 700 gives 620, 500 gives 520 and 900 gives 680. Every field below is sized
+            // cardWidth - 44 so it fits inside the card.
+            int cardWidth = Math.Min(680, Math.Max(520, mainContent.ClientSize.Width - 80));
 
             // ---------------- 1. CARD: PERSONAL DETAILS ----------------
             Panel personalCard = new Panel {
