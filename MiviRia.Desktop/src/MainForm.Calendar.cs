@@ -340,8 +340,8 @@ namespace MiviRia.Desktop
             try {
                 string encodedQuery = string.Format("/api/reminders?userEmail={0}", Uri.EscapeDataString(currentUser.email));
                 string raw = FetchApiJson(encodedQuery);
-                var dictReq = new JavaScriptSerializer();
-                var resultDict = dictReq.Deserialize<Dictionary<string, object>>(raw);
+                var serializer = new JavaScriptSerializer();
+                var resultDict = serializer.Deserialize<Dictionary<string, object>>(raw);
                 // The response must be a JSON object whose "data" member is an array. Any other
                 // shape leaves the list empty, which brings in the sample reminders.
                 if (resultDict != null && resultDict.ContainsKey("data") && resultDict["data"] is System.Collections.IEnumerable)

@@ -419,11 +419,11 @@ namespace MiviRia.Desktop
                 // this call.
                 if (doc != null && doc.ContainsKey("success") && Convert.ToBoolean(doc["success"]))
                 {
-                    bool isSender = doc.ContainsKey("isBlockedBySender") && Convert.ToBoolean(doc["isBlockedBySender"]);
-                    bool isReceiver = doc.ContainsKey("isBlockedByReceiver") && Convert.ToBoolean(doc["isBlockedByReceiver"]);
-                    bool canApology = doc.ContainsKey("canSendApology") && Convert.ToBoolean(doc["canSendApology"]);
+                    bool isBlockedBySender = doc.ContainsKey("isBlockedBySender") && Convert.ToBoolean(doc["isBlockedBySender"]);
+                    bool isBlockedByReceiver = doc.ContainsKey("isBlockedByReceiver") && Convert.ToBoolean(doc["isBlockedByReceiver"]);
+                    bool canSendApology = doc.ContainsKey("canSendApology") && Convert.ToBoolean(doc["canSendApology"]);
 
-                    if (isSender)
+                    if (isBlockedBySender)
                     {
                         banner.Visible = true;
                         banner.BackColor = Color.FromArgb(254, 226, 226);
@@ -433,7 +433,7 @@ namespace MiviRia.Desktop
                         btnSend.Enabled = false;
                         btnSend.Text = "✉️ " + Translate("sendMessage", "Odeslat");
                     }
-                    else if (isReceiver && canApology)
+                    else if (isBlockedByReceiver && canSendApology)
                     {
                         banner.Visible = true;
                         banner.BackColor = Color.FromArgb(254, 243, 199);
@@ -444,7 +444,7 @@ namespace MiviRia.Desktop
                         btnSend.BackColor = Color.FromArgb(217, 119, 6);
                         btnSend.Text = "✉️ " + Translate("sendApologyBtn", "Odeslat omluvu / vysvětlení");
                     }
-                    else if (isReceiver && !canApology)
+                    else if (isBlockedByReceiver && !canSendApology)
                     {
                         banner.Visible = true;
                         banner.BackColor = Color.FromArgb(254, 226, 226);

@@ -243,46 +243,46 @@ namespace MiviRia.Desktop
             // y is a running vertical cursor. Each label adds 22 px and each input adds 38 px, so
             // the order of these statements sets the order of the fields.
             int y = 16;
-            Label l1 = new Label() { Text = Translate("reminderTaskPrompt", "Co je potřeba udělat / název léku:"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
-            TextBox txtT = new TextBox() { Font = new Font("Segoe UI", 11f), Location = new Point(20, y), Size = new Size(460, 30) }; y += 38;
-            Label l2 = new Label() { Text = Translate("categoryLabel", "Kategorie:"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
-            ComboBox cmbC = new ComboBox() { Font = new Font("Segoe UI", 10.5f), DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(20, y), Size = new Size(460, 30) }; 
-            cmbC.Items.Add("💊 " + Translate("medicationCategory", "Užít lék (LÉKY)")); 
-            cmbC.Items.Add("🩺 " + Translate("doctorCategory", "Návštěva lékaře (LÉKAŘ)")); 
-            cmbC.Items.Add("👨\u200D👩\u200D👧 " + Translate("familyCategory", "Rodina / Návštěva (RODINA)")); 
-            cmbC.Items.Add("⏰ " + Translate("otherCategory", "Ostatní upomínka (OSTATNI)")); 
+            Label lblTitle = new Label() { Text = Translate("reminderTaskPrompt", "Co je potřeba udělat / název léku:"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
+            TextBox txtTitle = new TextBox() { Font = new Font("Segoe UI", 11f), Location = new Point(20, y), Size = new Size(460, 30) }; y += 38;
+            Label lblCategory = new Label() { Text = Translate("categoryLabel", "Kategorie:"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
+            ComboBox cmbCategory = new ComboBox() { Font = new Font("Segoe UI", 10.5f), DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(20, y), Size = new Size(460, 30) }; 
+            cmbCategory.Items.Add("💊 " + Translate("medicationCategory", "Užít lék (LÉKY)")); 
+            cmbCategory.Items.Add("🩺 " + Translate("doctorCategory", "Návštěva lékaře (LÉKAŘ)")); 
+            cmbCategory.Items.Add("👨\u200D👩\u200D👧 " + Translate("familyCategory", "Rodina / Návštěva (RODINA)")); 
+            cmbCategory.Items.Add("⏰ " + Translate("otherCategory", "Ostatní upomínka (OSTATNI)")); 
             // Item order must match catCodes in the save handler: index 0 maps to LEKY, up to
             // index 3, which maps to OSTATNI.
-            cmbC.SelectedIndex = 0; y += 38;
-            Label lTarget = new Label() { Text = Translate("targetUserLabel", "Komu je upomínka určena:"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
+            cmbCategory.SelectedIndex = 0; y += 38;
+            Label lblTarget = new Label() { Text = Translate("targetUserLabel", "Komu je upomínka určena:"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
             ComboBox cmbTarget = new ComboBox() { Font = new Font("Segoe UI", 10.5f), DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(20, y), Size = new Size(460, 30) }; 
             cmbTarget.Items.Add("👤 " + Translate("personalOnly", "Osobní (pouze pro mě)")); 
             cmbTarget.Items.Add("👨\u200D👩\u200D👧 " + Translate("forWholeFamily", "Pro celou rodinu")); 
             cmbTarget.Items.Add("👵 " + Translate("grandmaVera", "Babička Věra")); 
             // Indexes map as follows: 0 is PERSONAL, 1 is FAMILY, 2 is MEMBER.
             cmbTarget.SelectedIndex = 0; y += 38;
-            Label l3 = new Label() { Text = Translate("dateLabel", "Datum (RRRR-MM-DD):"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true };
-            Label l4 = new Label() { Text = Translate("timeLabel", "Čas (např. 08:00):"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(260, y), AutoSize = true }; y += 22;
-            TextBox txtD = new TextBox() { Font = new Font("Segoe UI", 11f), Text = !string.IsNullOrEmpty(defaultDate) ? defaultDate : DateTime.Today.ToString("yyyy-MM-dd"), Location = new Point(20, y), Size = new Size(220, 30) };
+            Label lblDate = new Label() { Text = Translate("dateLabel", "Datum (RRRR-MM-DD):"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true };
+            Label lblTime = new Label() { Text = Translate("timeLabel", "Čas (např. 08:00):"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(260, y), AutoSize = true }; y += 22;
+            TextBox txtDate = new TextBox() { Font = new Font("Segoe UI", 11f), Text = !string.IsNullOrEmpty(defaultDate) ? defaultDate : DateTime.Today.ToString("yyyy-MM-dd"), Location = new Point(20, y), Size = new Size(220, 30) };
             TextBox txtTime = new TextBox() { Font = new Font("Segoe UI", 11f), Text = "08:00", Location = new Point(260, y), Size = new Size(220, 30) }; y += 38;
-            Label l5 = new Label() { Text = Translate("detailsOptionalLabel", "Poznámka / podrobnosti (nepovinné):"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
+            Label lblDesc = new Label() { Text = Translate("detailsOptionalLabel", "Poznámka / podrobnosti (nepovinné):"), Font = new Font("Segoe UI", 9.5f, FontStyle.Bold), Location = new Point(20, y), AutoSize = true }; y += 22;
             TextBox txtDesc = new TextBox() { Font = new Font("Segoe UI", 10.5f), Location = new Point(20, y), Size = new Size(460, 30) }; y += 46;
             Button btnSave = new Button() { Text = "💾 " + Translate("saveToCalendarBtn", "Uložit do kalendáře"), UseMnemonic = false, Font = new Font("Segoe UI", 11.5f, FontStyle.Bold), BackColor = Color.FromArgb(22, 163, 74), ForeColor = Color.White, FlatStyle = FlatStyle.Flat, Size = new Size(230, 44), Location = new Point(250, y), Cursor = Cursors.Hand }; btnSave.FlatAppearance.BorderSize = 0;
             btnSave.Click += (sender, args) => {
-                string nm = txtT.Text.Trim();
+                string title = txtTitle.Text.Trim();
                 // An empty or whitespace-only title is ignored, and the dialog stays open with no
                 // message.
-                if (String.IsNullOrEmpty(nm)) return;
+                if (String.IsNullOrEmpty(title)) return;
                 string[] catCodes = new string[] { "LEKY", "LEKAR", "RODINA", "OSTATNI" };
                 // Math.Max guards against SelectedIndex being -1 by using the first category.
-                string selCatCode = catCodes[Math.Max(0, cmbC.SelectedIndex)];
+                string selCatCode = catCodes[Math.Max(0, cmbCategory.SelectedIndex)];
                 string selTargetType = cmbTarget.SelectedIndex == 1 ? "FAMILY" : (cmbTarget.SelectedIndex == 2 ? "MEMBER" : "PERSONAL");
                 string selTargetName = cmbTarget.SelectedIndex == 1 ? "Celá rodina" : (cmbTarget.SelectedIndex == 2 ? "Babička Věra" : currentUser.name);
                 try
                 {
                     var dict = new Dictionary<string, object>();
-                    dict["title"] = nm;
-                    dict["date"] = txtD.Text.Trim();
+                    dict["title"] = title;
+                    dict["date"] = txtDate.Text.Trim();
                     dict["time"] = txtTime.Text.Trim();
                     dict["description"] = txtDesc.Text.Trim();
                     dict["category"] = selCatCode;
@@ -301,11 +301,11 @@ namespace MiviRia.Desktop
                 }
                 catch (Exception ex) { MessageBox.Show(Translate("reminderSaveError", "Chyba při ukládání: ") + ex.Message, Translate("errorTitle", "Chyba"), MessageBoxButtons.OK, MessageBoxIcon.Exclamation); }
             };
-            Button btnC = new Button() { Text = Translate("cancel", "Zrušit"), UseMnemonic = false, Font = new Font("Segoe UI", 10.5f), BackColor = Color.FromArgb(226, 232, 240), ForeColor = Color.FromArgb(30, 41, 59), FlatStyle = FlatStyle.Flat, Size = new Size(120, 44), Location = new Point(120, y), Cursor = Cursors.Hand }; btnC.FlatAppearance.BorderSize = 0;
-            btnC.Click += (sender, args) => { dlg.Close(); };
+            Button btnCancel = new Button() { Text = Translate("cancel", "Zrušit"), UseMnemonic = false, Font = new Font("Segoe UI", 10.5f), BackColor = Color.FromArgb(226, 232, 240), ForeColor = Color.FromArgb(30, 41, 59), FlatStyle = FlatStyle.Flat, Size = new Size(120, 44), Location = new Point(120, y), Cursor = Cursors.Hand }; btnCancel.FlatAppearance.BorderSize = 0;
+            btnCancel.Click += (sender, args) => { dlg.Close(); };
             // Only the docking of other controls depends on order. All controls here use fixed
             // Locations, so the order of adding has no effect on layout.
-            dlg.Controls.Add(btnC); dlg.Controls.Add(btnSave); dlg.Controls.Add(txtDesc); dlg.Controls.Add(l5); dlg.Controls.Add(txtTime); dlg.Controls.Add(txtD); dlg.Controls.Add(l4); dlg.Controls.Add(l3); dlg.Controls.Add(cmbTarget); dlg.Controls.Add(lTarget); dlg.Controls.Add(cmbC); dlg.Controls.Add(l2); dlg.Controls.Add(txtT); dlg.Controls.Add(l1);
+            dlg.Controls.Add(btnCancel); dlg.Controls.Add(btnSave); dlg.Controls.Add(txtDesc); dlg.Controls.Add(lblDesc); dlg.Controls.Add(txtTime); dlg.Controls.Add(txtDate); dlg.Controls.Add(lblTime); dlg.Controls.Add(lblDate); dlg.Controls.Add(cmbTarget); dlg.Controls.Add(lblTarget); dlg.Controls.Add(cmbCategory); dlg.Controls.Add(lblCategory); dlg.Controls.Add(txtTitle); dlg.Controls.Add(lblTitle);
             dlg.ShowDialog(this);
             DisposeChildren(dlg);
             dlg.Dispose();
@@ -337,12 +337,12 @@ namespace MiviRia.Desktop
         private Panel CreateGuideCard(string title, string text)
         {
             Panel card = new Panel() { Size = new Size(520, 180), BackColor = Color.White, BorderStyle = BorderStyle.FixedSingle, Margin = new Padding(10), Padding = new Padding(16) };
-            Label lblT = new Label() { Text = title, Font = new Font("Segoe UI", 12.5f, FontStyle.Bold), ForeColor = Color.FromArgb(30, 58, 138), Dock = DockStyle.Top, Height = 28 };
-            Label lblP = new Label() { Text = text, Font = new Font("Segoe UI", 10f * currentFontScale), ForeColor = Color.FromArgb(71, 85, 105), Dock = DockStyle.Fill };
+            Label lblTitle = new Label() { Text = title, Font = new Font("Segoe UI", 12.5f, FontStyle.Bold), ForeColor = Color.FromArgb(30, 58, 138), Dock = DockStyle.Top, Height = 28 };
+            Label lblText = new Label() { Text = text, Font = new Font("Segoe UI", 10f * currentFontScale), ForeColor = Color.FromArgb(71, 85, 105), Dock = DockStyle.Fill };
             // The Fill label is added before the Top title, so the title is docked first and the
             // body fills the space that remains.
-            card.Controls.Add(lblP);
-            card.Controls.Add(lblT);
+            card.Controls.Add(lblText);
+            card.Controls.Add(lblTitle);
             return card;
         }
     }

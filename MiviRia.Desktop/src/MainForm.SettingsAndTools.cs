@@ -392,8 +392,8 @@ namespace MiviRia.Desktop
             // addresses ending in "@deti.bezpecna-sit".
             if (currentUser != null && !string.IsNullOrEmpty(authToken))
             {
-                string propEmail = currentUser.email ?? "";
-                if (!propEmail.EndsWith("@deti.bezpecna-sit"))
+                string userEmail = currentUser.email ?? "";
+                if (!userEmail.EndsWith("@deti.bezpecna-sit"))
                 {
                     Button btnDeleteAccount = new Button {
                         Text = "🗑️ " + Translate("accountDeleteButton", "Smazat účet") + " – " + Translate("accountDeleteWhere", "v Bezpečné síti, se zálohou dat"),

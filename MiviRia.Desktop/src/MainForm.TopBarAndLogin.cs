@@ -387,7 +387,7 @@ namespace MiviRia.Desktop
             ty += 80;
             inputsPanel.Controls.Add(redirectInfoLbl);
 
-            var chkR = new CheckBox
+            var chkRemember = new CheckBox
             {
                 Text = Translate("rememberMe", "Pamatovat si mě na tomto počítači"),
                 Font = new Font("Segoe UI", 9F),
@@ -396,7 +396,7 @@ namespace MiviRia.Desktop
                 Size = new Size(450, 24)
             };
             ty += 28;
-            inputsPanel.Controls.Add(chkR);
+            inputsPanel.Controls.Add(chkRemember);
 
             var lblErr = new Label
             {
@@ -459,9 +459,9 @@ namespace MiviRia.Desktop
                     Cursor = Cursors.Hand
                 };
                 btnGrandma.FlatAppearance.BorderColor = Color.FromArgb(252, 211, 77);
-                // chkR.Checked is read when the button is clicked, not when the view is built, so
-                // the user's latest choice is passed.
-                btnGrandma.Click += (s, e) => SsoSignIn("babicka", false, lblErr, chkR.Checked, btnGrandma);
+                // chkRemember.Checked is read when the button is clicked, not when the view is
+                // built, so the user's latest choice is passed.
+                btnGrandma.Click += (s, e) => SsoSignIn("babicka", false, lblErr, chkRemember.Checked, btnGrandma);
 
                 var btnDaughter = new Button
                 {
@@ -476,7 +476,7 @@ namespace MiviRia.Desktop
                     Cursor = Cursors.Hand
                 };
                 btnDaughter.FlatAppearance.BorderColor = Color.FromArgb(199, 210, 254);
-                btnDaughter.Click += (s, e) => SsoSignIn("jana", false, lblErr, chkR.Checked, btnDaughter);
+                btnDaughter.Click += (s, e) => SsoSignIn("jana", false, lblErr, chkRemember.Checked, btnDaughter);
 
                 var btnSon = new Button
                 {
@@ -491,7 +491,7 @@ namespace MiviRia.Desktop
                     Cursor = Cursors.Hand
                 };
                 btnSon.FlatAppearance.BorderColor = Color.FromArgb(187, 247, 208);
-                btnSon.Click += (s, e) => SsoSignIn("petr", false, lblErr, chkR.Checked, btnSon);
+                btnSon.Click += (s, e) => SsoSignIn("petr", false, lblErr, chkRemember.Checked, btnSon);
 
                 demoQuickPanel.Controls.Add(btnSon);
                 demoQuickPanel.Controls.Add(btnDaughter);
@@ -502,7 +502,7 @@ namespace MiviRia.Desktop
 
             // A null first argument, unlike the named demo accounts, goes to the normal SSO flow,
             // with the registration mode of this view.
-            btnSubmit.Click += (s, e) => SsoSignIn(null, isRegistration, lblErr, chkR.Checked, btnSubmit);
+            btnSubmit.Click += (s, e) => SsoSignIn(null, isRegistration, lblErr, chkRemember.Checked, btnSubmit);
 
             // Docked controls are laid out from the last added to the first. Adding the title last
             // puts it at the very top, with the subtitle and tabs below it, and the Fill panel

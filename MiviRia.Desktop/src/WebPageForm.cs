@@ -58,11 +58,11 @@ namespace MiviRia.Desktop
                             !a.Uri.Equals(allowedOrigin, StringComparison.OrdinalIgnoreCase) &&
                             (a.Uri.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ||
                              a.Uri.StartsWith("https://", StringComparison.OrdinalIgnoreCase)))
-                        { a.Cancel = true; OpenSeparate(a.Uri); }
+                        { a.Cancel = true; OpenGame(a.Uri); }
                     };
                     // Popups are always handled here, so no separate browser window ever opens;
                     // in-origin targets replace the main page, others go to the game overlay.
-                    core.NewWindowRequested += (s2, a) => { a.Handled = true; if (a.Uri.StartsWith(allowedOrigin + "/", StringComparison.OrdinalIgnoreCase)) core.Navigate(a.Uri); else OpenSeparate(a.Uri); };
+                    core.NewWindowRequested += (s2, a) => { a.Handled = true; if (a.Uri.StartsWith(allowedOrigin + "/", StringComparison.OrdinalIgnoreCase)) core.Navigate(a.Uri); else OpenGame(a.Uri); };
                 }
                 else
                 {
@@ -77,7 +77,7 @@ namespace MiviRia.Desktop
         }
 
         /// <summary>Show a game on top with a back button; main view untouched.</summary>
-        void OpenSeparate(string uri)
+        void OpenGame(string uri)
         {
             if (gamePanel == null)
             {
@@ -151,7 +151,7 @@ namespace MiviRia.Desktop
         {
             if (gamePanel == null) return;
             // Blanking the page stops game audio and scripts while the panel is hidden; the view
-            // itself is kept for reuse by the next OpenSeparate.
+            // itself is kept for reuse by the next OpenGame.
             try { if (gameView.CoreWebView2 != null) gameView.CoreWebView2.Navigate("about:blank"); } catch { }
             gamePanel.Visible = false;
             view.Visible = true;
