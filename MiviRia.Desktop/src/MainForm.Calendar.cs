@@ -344,13 +344,12 @@ namespace MiviRia.Desktop
                 var resultDict = serializer.Deserialize<Dictionary<string, object>>(raw);
                 // The response must be a JSON object whose "data" member is an array. Any other
                 // shape leaves the list empty, which brings in the sample reminders.
-                if (resultDict != null && resultDict.ContainsKey("data") && resultDict["data"] is System.Collections.IEnumerable)
+                if (resultDict != null && resultDict.ContainsKey("data") && resultDict["data"] is System.Collections.IEnumerable data)
                 {
-                    foreach (var item in (System.Collections.IEnumerable)resultDict["data"])
+                    foreach (var item in data)
                     {
                         // Array elements that are not JSON objects are skipped without notice.
-                        if (item is Dictionary<string, object>) {
-                            var m = (Dictionary<string, object>)item;
+                        if (item is Dictionary<string, object> m) {
                             ReminderItemData rem = new ReminderItemData();
                             if (m.ContainsKey("id") && m["id"] != null) rem.id = m["id"].ToString();
                             if (m.ContainsKey("title") && m["title"] != null) rem.title = m["title"].ToString();

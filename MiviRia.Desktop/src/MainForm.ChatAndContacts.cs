@@ -428,9 +428,9 @@ namespace MiviRia.Desktop
                     string friendsResponse = FetchApiJson($"/api/friends?userId={Uri.EscapeDataString(currentUser.id)}");
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
                     var result = serializer.Deserialize<Dictionary<string, object>>(friendsResponse);
-                    if (result != null && result.ContainsKey("friends") && result["friends"] is IEnumerable)
+                    if (result != null && result.ContainsKey("friends") && result["friends"] is IEnumerable friends)
                     {
-                        foreach (var item in (IEnumerable)result["friends"])
+                        foreach (var item in friends)
                         {
                             if (item is Dictionary<string, object> d)
                             {
@@ -464,9 +464,9 @@ namespace MiviRia.Desktop
                     string adminContactsResponse = FetchApiJson("/api/contacts");
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
                     var result = serializer.Deserialize<Dictionary<string, object>>(adminContactsResponse);
-                    if (result != null && result.ContainsKey("data") && result["data"] is IEnumerable)
+                    if (result != null && result.ContainsKey("data") && result["data"] is IEnumerable data)
                     {
-                        foreach (var item in (IEnumerable)result["data"])
+                        foreach (var item in data)
                         {
                             if (item is Dictionary<string, object> d)
                             {

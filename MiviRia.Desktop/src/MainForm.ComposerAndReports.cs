@@ -388,9 +388,9 @@ namespace MiviRia.Desktop
                         return;
                     }
                     string cat = "CHYBA";
-                    if (cmbCat.SelectedItem is KeyValuePair<string, string>)
+                    if (cmbCat.SelectedItem is KeyValuePair<string, string> selected)
                     {
-                        cat = ((KeyValuePair<string, string>)cmbCat.SelectedItem).Key;
+                        cat = selected.Key;
                     }
 
                     try
@@ -481,9 +481,9 @@ namespace MiviRia.Desktop
                 btnSubmit.Click += (s, e) =>
                 {
                     string cat = "SPAM";
-                    if (cmbCat.SelectedItem is KeyValuePair<string, string>)
+                    if (cmbCat.SelectedItem is KeyValuePair<string, string> selected)
                     {
-                        cat = ((KeyValuePair<string, string>)cmbCat.SelectedItem).Key;
+                        cat = selected.Key;
                     }
                     string extraDesc = txtDesc.Text.Trim();
                     // The post id and author are always written into the description so the report

@@ -98,9 +98,8 @@ namespace MiviRia.Desktop
         {
             // Only a Dictionary<string, object> is recognised; any other shape, or null, yields
             // null rather than an empty preview.
-            if (this.linkPreview != null && this.linkPreview is Dictionary<string, object>)
+            if (this.linkPreview is Dictionary<string, object> dict)
             {
-                Dictionary<string, object> dict = (Dictionary<string, object>)this.linkPreview;
                 LinkPreviewInfo info = new LinkPreviewInfo();
                 // Missing or null keys leave the matching field at its default, so callers must
                 // expect partial previews.
