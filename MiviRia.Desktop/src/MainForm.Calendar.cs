@@ -484,8 +484,7 @@ namespace MiviRia.Desktop
                     currentRow++;
                 }
 
-                int dayIdx = day;
-                DateTime cellDate = new DateTime(year, month, dayIdx);
+                DateTime cellDate = new DateTime(year, month, day);
                 string cellDateStr = cellDate.ToString("yyyy-MM-dd");
 
                 bool isToday = cellDateStr == todayStr;
@@ -506,7 +505,7 @@ namespace MiviRia.Desktop
 
                 // Day number label
                 Label lblDayNum = new Label {
-                    Text = dayIdx.ToString(),
+                    Text = day.ToString(),
                     Font = new Font("Segoe UI", 10.5f, FontStyle.Bold),
                     ForeColor = isSelected ? Color.White : (isToday ? Color.FromArgb(146, 64, 14) : Color.FromArgb(30, 41, 59)),
                     Location = new Point(4, 4),

@@ -100,11 +100,10 @@ namespace MiviRia.Desktop
                                 innerHeight += 22;
 
                                 // Original Text Content
-                                Font fContent = new Font("Segoe UI", 12f * currentFontScale, FontStyle.Regular);
                                 Label lblContent = new Label
                                 {
                                     Text = content,
-                                    Font = fContent,
+                                    Font = new Font("Segoe UI", 12f * currentFontScale, FontStyle.Regular),
                                     ForeColor = isMe ? Color.White : Color.FromArgb(30, 41, 59),
                                     Location = new Point(14, innerHeight),
                                     Size = new Size(innerTextWidth, 0),
@@ -180,16 +179,14 @@ namespace MiviRia.Desktop
                                 btnTrans.FlatAppearance.BorderSize = 0;
 
                                 // Click Action
-                                string capturedText = content;
-                                string capturedId = msgId;
-                                // The handler captures friendEmail, capturedId and capturedText
+                                // The handler captures friendEmail, msgId and content
                                 // from this pass. A later rebuild creates new buttons with new
                                 // closures, so each button only ever acts on its own message.
                                 btnTrans.Click += (s, e) =>
                                 {
-                                    if (messageTranslations.ContainsKey(capturedId))
+                                    if (messageTranslations.ContainsKey(msgId))
                                     {
-                                        messageTranslations.Remove(capturedId);
+                                        messageTranslations.Remove(msgId);
                                     }
                                     else
                                     {
@@ -200,8 +197,7 @@ namespace MiviRia.Desktop
                                         Application.DoEvents();
                                         
                                         // Call auto-translation using preferred language
-                                        string translated = TranslateText(capturedText, userPreferredLang);
-                                        messageTranslations[capturedId] = translated;
+                                        messageTranslations[msgId] = TranslateText(content, userPreferredLang);
                                     }
                                     // Force reload chat to paint inline translation
                                     lastChatJsonHash = "";

@@ -71,10 +71,8 @@ namespace MiviRia.Desktop
             }
             else
             {
-                foreach (ReminderItemData itm in dayList)
+                foreach (ReminderItemData item in dayList)
                 {
-                    // Each card's handlers capture their own reminder through this local copy.
-                    var item = itm;
                     Panel card = new Panel() { Width = Math.Max(420, dayRemindersFlow.ClientSize.Width - 20), Height = 100, BackColor = item.completed ? Color.FromArgb(248, 250, 252) : Color.White, BorderStyle = BorderStyle.FixedSingle, Margin = new Padding(0, 0, 0, 10), Padding = new Padding(12) };
                     Button btnCheck = new Button() { Text = item.completed ? "✔" : "", Font = new Font("Segoe UI", 14f, FontStyle.Bold), BackColor = item.completed ? Color.FromArgb(16, 185, 129) : Color.White, ForeColor = Color.White, FlatStyle = FlatStyle.Flat, Size = new Size(34, 34), Location = new Point(12, 12), Cursor = Cursors.Hand };
                     btnCheck.FlatAppearance.BorderColor = item.completed ? Color.FromArgb(16, 185, 129) : Color.FromArgb(203, 213, 225);
@@ -185,12 +183,11 @@ namespace MiviRia.Desktop
             else
             {
                 int count = 0;
-                foreach (ReminderItemData itm in upcoming)
+                foreach (ReminderItemData r in upcoming)
                 {
                     // count is increased before the comparison, so items 0 to 3 are shown and the
                     // fifth iteration stops the loop.
                     if (count++ >= 4) break;
-                    ReminderItemData r = itm;
                     Panel miniCard = new Panel() { Width = Math.Max(380, upcomingRemindersFlow.ClientSize.Width - 10), Height = 32, BackColor = Color.FromArgb(248, 250, 252), BorderStyle = BorderStyle.FixedSingle, Margin = new Padding(0, 0, 0, 4), Padding = new Padding(6, 4, 6, 4), Cursor = Cursors.Hand };
                     string emoji = "⏰";
                     if (r.category == "LEKY") emoji = "💊";

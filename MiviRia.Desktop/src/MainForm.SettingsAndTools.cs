@@ -352,16 +352,13 @@ namespace MiviRia.Desktop
 
             foreach (var lang in AllLanguages)
             {
-                // Each click handler keeps its own copy of the language, so it sets the language
-                // of the flag that was clicked.
-                var currentLang = lang;
                 // The flag matching userPreferredLang is drawn with a blue fill and border to mark
                 // the current choice.
-                bool isSelected = (currentLang.Code == userPreferredLang);
+                bool isSelected = (lang.Code == userPreferredLang);
                 Button flagBtn = new Button {
-                    Text = "  " + currentLang.NativeName,
+                    Text = "  " + lang.NativeName,
                     UseMnemonic = false,
-                    Image = GetFlagImage(currentLang.FlagCode),
+                    Image = GetFlagImage(lang.FlagCode),
                     ImageAlign = ContentAlignment.MiddleLeft,
                     TextAlign = ContentAlignment.MiddleLeft,
                     TextImageRelation = TextImageRelation.ImageBeforeText,
@@ -377,7 +374,7 @@ namespace MiviRia.Desktop
                 flagBtn.FlatAppearance.BorderSize = 2;
                 flagBtn.FlatAppearance.BorderColor = isSelected ? Color.FromArgb(37, 99, 235) : Color.FromArgb(203, 213, 225);
                 flagBtn.Click += (s, e) => {
-                    SetUserLanguage(currentLang.Code);
+                    SetUserLanguage(lang.Code);
                 };
                 flagsGrid.Controls.Add(flagBtn);
             }

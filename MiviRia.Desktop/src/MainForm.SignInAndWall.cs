@@ -414,9 +414,6 @@ namespace MiviRia.Desktop
                     return;
                 }
 
-                // This local variable shadows the field of the same name. The field is assigned
-                // explicitly below through this.authToken.
-                string authToken = result["token"].ToString()!;
                 Dictionary<string, object> userObj = (Dictionary<string, object>)result["user"];
                 UserProfile profile = new UserProfile(
                     userObj["id"].ToString()!,
@@ -424,9 +421,9 @@ namespace MiviRia.Desktop
                     (userObj.ContainsKey("name") && userObj["name"] != null) ? userObj["name"].ToString()! : "",
                     (userObj.ContainsKey("role") && userObj["role"] != null) ? userObj["role"].ToString()! : "SENIOR",
                     (userObj.ContainsKey("phoneNumber") && userObj["phoneNumber"] != null) ? userObj["phoneNumber"].ToString()! : "",
-                    authToken
+                    result["token"].ToString()!
                 );
-                this.authToken = authToken;
+                authToken = profile.token;
                 // The session is written to disk only when remember is set.
                 if (remember) SaveSession(profile);
                 SetCurrentUser(profile);

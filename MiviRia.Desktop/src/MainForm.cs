@@ -284,12 +284,9 @@ namespace MiviRia.Desktop
             flagButtonsList.Clear();
 
             foreach (LangDef lang in AllLanguages) {
-                // Each loop pass gets its own copy, so every click handler keeps its own language.
-                // It does not pick up a later value of the loop variable.
-                LangDef capturedLang = lang;
                 Button btn = new Button();
                 btn.Text = "";
-                btn.Image = GetFlagImage(capturedLang.FlagCode);
+                btn.Image = GetFlagImage(lang.FlagCode);
                 btn.Size = new Size(42, 30);
                 btn.Margin = new Padding(3, 1, 3, 1);
                 btn.FlatStyle = FlatStyle.Flat;
@@ -298,10 +295,10 @@ namespace MiviRia.Desktop
                 btn.FlatAppearance.BorderSize = 2;
                 btn.FlatAppearance.BorderColor = Color.FromArgb(203, 213, 225);
 
-                toolTip.SetToolTip(btn, capturedLang.NativeName + " (" + capturedLang.Name + ")");
+                toolTip.SetToolTip(btn, lang.NativeName + " (" + lang.Name + ")");
 
                 btn.Click += (s, e) => {
-                    SetUserLanguage(capturedLang.Code);
+                    SetUserLanguage(lang.Code);
                 };
 
                 flowFlagButtons.Controls.Add(btn);
@@ -522,8 +519,7 @@ namespace MiviRia.Desktop
                 if (t != null) {
                     t.UseMnemonic = false;
                     Size textSize = TextRenderer.MeasureText(t.Text, t.Font);
-                    int neededWidth = textSize.Width;
-                    t.Size = new Size(Math.Max(100, neededWidth + 20), 38);
+                    t.Size = new Size(Math.Max(100, textSize.Width + 20), 38);
                 }
             }
 
