@@ -114,7 +114,7 @@ namespace MiviRia.Desktop
         }
 
         // ---- Klientovská SSO (OAuth 2.0 Authorization Code + PKCE) -----------
-        // Totéž přihlášení jako na webu: prohlížeč WV2 na identitním serveru,
+        // Totéž přihlášení jako na webu: prohlížeč WebView2 na identitním serveru,
         // výměna kódu za tokeny a nativní relace.
 
         private static string SsoB64Url(byte[] data)
@@ -201,8 +201,8 @@ namespace MiviRia.Desktop
                 string body = "<!doctype html><html lang='cs'><head><meta charset='utf-8'><title>MiviRia</title></head>" +
                               "<body style='font-family:Segoe UI,Arial,sans-serif;background:#f1f5f9;display:flex;align-items:center;justify-content:center;height:100vh;margin:0'>" +
                               "<div style='background:#fff;border-radius:16px;padding:32px 40px;max-width:520px;text-align:center;box-shadow:0 4px 20px rgba(0,0,0,.08)'>" +
-                              "<h1 style='color:#1e3a8a;font-size:24px'>" + WebUtilityEncode(title) + "</h1>" +
-                              "<p style='font-size:18px;color:#334155'>" + WebUtilityEncode(text) + "</p>" +
+                              "<h1 style='color:#1e3a8a;font-size:24px'>" + WebUtility.HtmlEncode(title) + "</h1>" +
+                              "<p style='font-size:18px;color:#334155'>" + WebUtility.HtmlEncode(text) + "</p>" +
                               "</div></body></html>";
                 byte[] b = Encoding.UTF8.GetBytes(body);
                 // Content-Length is the UTF-8 byte count, not the character count, because the
@@ -221,11 +221,6 @@ namespace MiviRia.Desktop
                 // tells the browser the same.
                 try { client.Close(); } catch { }
             }
-        }
-
-        private static string WebUtilityEncode(string s)
-        {
-            return WebUtility.HtmlEncode(s ?? "");
         }
 
         private void SsoSignIn(string loginHint, bool register, Label? lblErr, bool remember, Button? busyButton)
