@@ -63,9 +63,9 @@ namespace MiviRia.Desktop
             
             // A string is itself IEnumerable, so a bare string in images (the older form, one URL)
             // is taken whole as a single entry rather than one entry per character.
-            if (this.images != null && this.images is System.Collections.IEnumerable)
+            if (this.images is System.Collections.IEnumerable images)
             {
-                var enumerable = this.images is string ? new[] { this.images } : this.images as System.Collections.IEnumerable;
+                var enumerable = images is string ? new[] { images } : images;
                 foreach (var item in enumerable)
                 {
                     if (item != null)
